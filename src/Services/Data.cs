@@ -1,0 +1,11 @@
+using Plugin.FirebasePushNotification;
+
+namespace ZenroTix.Services
+{
+    /// <summary>
+    /// Has no members, so its instances carry no state.
+    /// </summary>
+    public class Data
+    {
+    }
+}
