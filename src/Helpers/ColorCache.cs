@@ -4,6 +4,8 @@ namespace ZenroTix.Helpers
 {
     public static partial class ColorCache
     {
+        private static Color? _accentColor;
+
         public static Color AccentColor
         {
             get

@@ -1,5 +1,3 @@
-using Plugin.FirebasePushNotification;
-
 namespace ZenroTix.Services
 {
     /// <summary>

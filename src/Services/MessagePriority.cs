@@ -1,5 +1,4 @@
 using ZenroTix.Models;
-using Prism.Ioc;
 
 namespace ZenroTix.Services
 {
