@@ -1,5 +1,5 @@
 // Stand-in for the phone's platform services that Xamarin.Forms calls: an Android-like device with
-// no renderer.
+// no renderer. Work for the main thread goes to the UI thread, timers tick on it.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,7 +15,14 @@ namespace DeviceHost
 {
     public class PlatformServices : IPlatformServices
     {
-        public bool IsInvokeRequired => false;
+        readonly UiThread _uiThread;
+
+        public PlatformServices(UiThread uiThread)
+        {
+            _uiThread = uiThread;
+        }
+
+        public bool IsInvokeRequired => !_uiThread.IsCurrent;
 
         public string RuntimePlatform => Device.Android;
 
@@ -23,7 +30,7 @@ namespace DeviceHost
 
         public void BeginInvokeOnMainThread(Action action)
         {
-            action();
+            _uiThread.Post(_ => action(), null);
         }
 
         public Ticker CreateTicker()
