@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Threading.Tasks;
 using Xunit;
 using ZenroTix.Models;
@@ -11,7 +9,7 @@ namespace ZenroTix.Tests
     {
         public LocalDatabaseTests()
         {
-            DeviceHost.Phone.Start(Path.Combine(Path.GetTempPath(), "zenrotix-tests-" + Guid.NewGuid().ToString("N")));
+            TestDevice.Start();
         }
 
         [Fact]

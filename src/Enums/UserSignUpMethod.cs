@@ -1,0 +1,13 @@
+namespace ZenroTix.Enums
+{
+    /// <summary>
+    /// How an account signs in.
+    /// </summary>
+    public enum UserSignUpMethod
+    {
+        None,
+        Email,
+        Facebook,
+        Apple
+    }
+}
