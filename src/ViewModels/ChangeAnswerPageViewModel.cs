@@ -8,7 +8,6 @@ using Prism.Navigation;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using ZenroTix.Interfaces;
 
 namespace ZenroTix.ViewModels
 {

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using ZenroTix.Enums;
-using ZenroTix.Extensions;
 using ZenroTix.Helpers;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -8,7 +7,6 @@ using Prism.AppModel;
 using Prism.Commands;
 using Prism.Ioc;
 using Prism.Navigation;
-using Prism.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -175,7 +175,7 @@ namespace ZenroTix.ViewModels
             }
             catch (Exception ex)
             {
-                LogError(ex, "Error on SelectedPartnerChanged event.");
+                LogError(ex, new[] { "Error on SelectedPartnerChanged event." });
             }
         }
 

@@ -3,7 +3,6 @@ using ZenroTix.Enums;
 using ZenroTix.Helpers;
 using ZenroTix.Models;
 using ZenroTix.Services;
-using ZenroTix.Interfaces;
 using ZenroTix.Views;
 using Prism.AppModel;
 using Prism.Commands;

@@ -1,6 +1,5 @@
 using ZenroTix.Enums;
 using ZenroTix.Helpers;
-using ZenroTix.Messages;
 using ZenroTix.Models;
 using ZenroTix.Services;
 using Plugin.CloudFirestore;
@@ -798,7 +797,7 @@ namespace ZenroTix.ViewModels
             {
                 await HideLoadingPage();
                 await _navigationService.GoBackAsync();
-                LogError(e, "UserId: " + _firebaseService.UserId.Value);
+                LogError(e, new[] { "UserId: " + _firebaseService.UserId.Value });
             }
         }
 

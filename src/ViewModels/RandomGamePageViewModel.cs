@@ -569,6 +569,11 @@ namespace ZenroTix.ViewModels
                 uint scaleFactor;
                 long bottom;
 
+                // The count of all 32-bit values, 2^32. Values at or above max - bottom are
+                // redrawn so every remainder modulo range is equally likely. For range 101,
+                // bottom = 4294967296 % 101, and draws in that top slice are retried.
+                const long max = 1 + (long)uint.MaxValue;
+
                 do
                 {
                     // Refills the four bytes on every attempt, so InitializeBuffer must have run
@@ -576,11 +581,6 @@ namespace ZenroTix.ViewModels
                     _rng.GetBytes(_uInt32Buffer);
 
                     scaleFactor = BitConverter.ToUInt32(_uInt32Buffer, 0);
-
-                    // The count of all 32-bit values, 2^32. Values at or above max - bottom are
-                    // redrawn so every remainder modulo range is equally likely. For range 101,
-                    // bottom = 4294967296 % 101, and draws in that top slice are retried.
-                    const long max = 1 + (long)uint.MaxValue;
 
                     bottom = max % range;
                 }

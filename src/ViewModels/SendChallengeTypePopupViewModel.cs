@@ -1,7 +1,6 @@
 using System;
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 using ZenroTix.Services;
 
 namespace ZenroTix.ViewModels

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenroTix.Extensions;
 using ZenroTix.Helpers;
 using ZenroTix.Models;
 using ZenroTix.Services;

@@ -1,7 +1,6 @@
 #region Using Directives
 
 using ZenroTix.Enums;
-using ZenroTix.Interfaces;
 using ZenroTix.Models;
 using ZenroTix.Services;
 using Prism.AppModel;

@@ -3,7 +3,6 @@
 using Acr.UserDialogs;
 using ZenroTix.Enums;
 using ZenroTix.Helpers;
-using ZenroTix.Interfaces;
 using ZenroTix.Models;
 using ZenroTix.Services;
 using Plugin.CloudFirestore;

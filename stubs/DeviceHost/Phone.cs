@@ -11,6 +11,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using ZenroTix.Services;
+using ZenroTix.Services.Interfaces;
 
 namespace DeviceHost
 {
@@ -57,6 +58,7 @@ namespace DeviceHost
                 Device.Info = new ScreenInfo();
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 DependencyService.Register<ISQLite, LocalDatabase>();
+                DependencyService.Register<IStoreReview, StoreReview>();
 
                 MessagingCenter.Subscribe<Page, AlertArguments>(UiThread, Page.AlertSignalName, (page, alert) =>
                 {

@@ -81,7 +81,7 @@ namespace DeviceHost
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotSupportedException("The device has no isolated storage.");
+            return new AppStorage();
         }
 
         public void OpenUriAction(Uri uri)

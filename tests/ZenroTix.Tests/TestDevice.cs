@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using DeviceHost;
 using FcmServer;
+using Prism.Common;
 using Plugin.CloudFirestore;
 using Xunit;
 using ZenroTix.Models;
@@ -33,6 +35,28 @@ namespace ZenroTix.Tests
         }
 
         public static IFirestore Firestore => CrossCloudFirestore.Current.Instance;
+
+        /// <summary>
+        /// Starts a new App as the phone does, and waits until it shows the page of that name.
+        /// </summary>
+        public static async Task<App> LaunchAppAsync(string expectedPage)
+        {
+            Start();
+            await Phone.Launch(() => new App());
+            await Phone.WaitUntil(() => Phone.Describe().StartsWith(expectedPage));
+            return (App)Phone.App;
+        }
+
+        public static T Resolve<T>() => (T)((App)Phone.App).Container.Resolve(typeof(T));
+
+        /// <summary>
+        /// The view model of the page in view: the top popup, else the innermost page.
+        /// </summary>
+        public static Task<T> ViewModelAsync<T>() where T : class
+        {
+            return Phone.RunAsync(() => (PageUtilities.GetTopPage(Phone.App.MainPage)?.BindingContext as T)
+                ?? throw new InvalidOperationException($"{typeof(T).Name} is not in view: {Phone.Describe()}"));
+        }
 
         public static IDocumentReference PartnerRecord(string userId, string partnerId)
         {

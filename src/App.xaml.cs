@@ -1,0 +1,59 @@
+using System;
+using System.Reactive.Linq;
+using System.Threading;
+using Prism;
+using Prism.Ioc;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ZenroTix.Models;
+using ZenroTix.Services;
+using ZenroTix.ViewModels;
+using ZenroTix.Views;
+
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
+namespace ZenroTix
+{
+    public partial class App : PrismApplication
+    {
+        protected override async void OnInitialized()
+        {
+            InitializeComponent();
+
+            // The onboarding's finish only signs the new user in; the app then moves on to the
+            // main tabs. Sign-in pages shown over it navigate on their own.
+            var firebaseService = (IFirebaseService)Container.Resolve(typeof(IFirebaseService));
+            firebaseService.IsLoggedIn
+                .Where(isLoggedIn => isLoggedIn)
+                .ObserveOn(SynchronizationContext.Current)
+                .Subscribe(async _ =>
+                {
+                    if (MainPage?.BindingContext is DashboardOnBoardingPageViewModel && MainPage.Navigation.ModalStack.Count == 0)
+                        await NavigationService.NavigateAsync("/CustomTabbedPage");
+                });
+
+            await NavigationService.NavigateAsync(nameof(SplashScreenPage));
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<ISqliteDatabase<Answer>, SqliteDatabase<Answer>>();
+            containerRegistry.RegisterSingleton<ISqliteDatabase<Article>, SqliteDatabase<Article>>();
+            containerRegistry.RegisterSingleton<ISqliteDatabase<Wink>, SqliteDatabase<Wink>>();
+            containerRegistry.RegisterSingleton<IFirebaseService, FirebaseService>();
+            containerRegistry.RegisterSingleton<IAuthenticationService, AuthenticationService>();
+            containerRegistry.RegisterSingleton<IPartnerService, PartnerService>();
+            containerRegistry.RegisterSingleton<IQuestionnaireService, QuestionnaireService>();
+            containerRegistry.RegisterSingleton<IChallengeService, ChallengeService>();
+            containerRegistry.RegisterSingleton<IConfessionService, ConfessionService>();
+            containerRegistry.RegisterSingleton<IArticlesService, ArticlesService>();
+            containerRegistry.RegisterSingleton<IUpgradeService, UpgradeService>();
+            containerRegistry.RegisterSingleton<IWinksService, WinksService>();
+
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<SplashScreenPage>();
+            containerRegistry.RegisterForNavigation<UpgradePage, UpgradePageViewModel>();
+            containerRegistry.RegisterForNavigation<AddPartnerPage>();
+            containerRegistry.RegisterForNavigation<QuestionnairePage>();
+        }
+    }
+}

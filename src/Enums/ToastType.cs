@@ -1,0 +1,9 @@
+namespace ZenroTix.Enums
+{
+    public enum ToastType
+    {
+        Success,
+        Warning,
+        Error
+    }
+}
