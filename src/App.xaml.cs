@@ -52,8 +52,34 @@ namespace ZenroTix
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<SplashScreenPage>();
             containerRegistry.RegisterForNavigation<UpgradePage, UpgradePageViewModel>();
+            containerRegistry.RegisterForNavigation<AchievementsPage>();
             containerRegistry.RegisterForNavigation<AddPartnerPage>();
+            containerRegistry.RegisterForNavigation<AnswerConfessionPage>();
+            containerRegistry.RegisterForNavigation<ArticlesPage>();
+            containerRegistry.RegisterForNavigation<ChangeAnswerPage>();
+            containerRegistry.RegisterForNavigation<ChangeAnswerPopup>();
+            containerRegistry.RegisterForNavigation<ChangeGenderPopup>();
+            containerRegistry.RegisterForNavigation<ChangePicturePopup>();
+            containerRegistry.RegisterForNavigation<ConfessionsPage>();
+            containerRegistry.RegisterForNavigation<CustomChallengePage>();
+            containerRegistry.RegisterForNavigation<CustomNavigationPage>();
+            containerRegistry.RegisterForNavigation<EditFirstName>();
+            containerRegistry.RegisterForNavigation<EditNicknamePopup>();
+            containerRegistry.RegisterForNavigation<FilterMatchesPopup>();
+            containerRegistry.RegisterForNavigation<MatchesChallengePage>();
+            containerRegistry.RegisterForNavigation<OnBoardingCreateAccountPage>();
+            containerRegistry.RegisterForNavigation<OnBoardingLoginPage>();
+            containerRegistry.RegisterForNavigation<PromoCodePopup>();
+            containerRegistry.RegisterForNavigation<PurchasedChallengesPage>();
+            containerRegistry.RegisterForNavigation<QuestionnaireCategoryPage>();
             containerRegistry.RegisterForNavigation<QuestionnairePage>();
+            containerRegistry.RegisterForNavigation<RandomGamePage>();
+            containerRegistry.RegisterForNavigation<SendChallengeTypePopup>();
+            containerRegistry.RegisterForNavigation<SetCommandTimerPopup>();
+            containerRegistry.RegisterForNavigation<ViewConfessionAnswerPage>();
+            containerRegistry.RegisterForNavigation<WinkListPage>();
+            containerRegistry.RegisterForNavigation<UpgradePopup, UpgradePageViewModel>();
+            containerRegistry.RegisterForNavigation<WinksPage, WinkPageViewModel>();
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using Plugin.FirebaseAuth;
 using Xunit;
@@ -27,17 +26,13 @@ namespace ZenroTix.Tests
         [Fact]
         public async Task SignedInUser_StartsSignedIn()
         {
-            TestDevice.Start();
-            var email = $"{Guid.NewGuid():N}@example.com";
-            await CrossFirebaseAuth.Current.Instance.CreateUserWithEmailAndPasswordAsync(email, "secret-password");
-            var userId = CrossFirebaseAuth.Current.Instance.CurrentUser.Uid;
-            await new AuthenticationService(new FirebaseService()).AddNewUserAsync(userId, "male", "Sam", "female", email);
+            var user = await TestDevice.NewUserAsync();
 
             await TestDevice.LaunchAppAsync("SplashScreenPage");
 
             var firebaseService = TestDevice.Resolve<IFirebaseService>();
             await DeviceHost.Phone.WaitUntil(() => firebaseService.IsLoggedIn.Value);
-            Assert.Equal(userId, firebaseService.UserId.Value);
+            Assert.Equal(user.UserId, firebaseService.UserId.Value);
         }
     }
 }

@@ -3,8 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using DeviceHost;
 using FcmServer;
-using Prism.Common;
 using Plugin.CloudFirestore;
+using Plugin.FirebaseAuth;
+using Prism.Common;
+using Prism.Navigation;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -14,17 +16,19 @@ using ZenroTix.Services;
 namespace ZenroTix.Tests
 {
     /// <summary>
-    /// The phone and the FCM server every test runs against, started once.
+    /// The phone and the FCM server every test runs against, started once; the users and the app
+    /// the tests work with.
     /// </summary>
     public static class TestDevice
     {
         public const string ServerKey = "test-server-key";
+        public const string Password = "secret-password";
 
         public static PushServer PushServer { get; }
 
         static TestDevice()
         {
-            DeviceHost.Phone.Start();
+            Phone.Start();
             PushServer = PushServer.Start(ServerKey);
             FCMClient.Endpoint = PushServer.Endpoint;
             FCMClient.ServerKey = ServerKey;
@@ -35,6 +39,50 @@ namespace ZenroTix.Tests
         }
 
         public static IFirestore Firestore => CrossCloudFirestore.Current.Instance;
+
+        public static IDocumentReference UserDocument(string userId) => Firestore.GetCollection(FirebaseUser.CollectionPath).GetDocument(userId);
+
+        public static IDocumentReference PartnerRecord(string userId, string partnerId) => UserDocument(userId).GetCollection(Partner.CollectionPath).GetDocument(partnerId);
+
+        public static async Task<T> ReadAsync<T>(IDocumentReference document) => (await document.GetDocumentAsync()).ToObject<T>();
+
+        /// <summary>
+        /// A new user with an e-mail account and its partner record, as sign-up makes them; the
+        /// user stays signed in.
+        /// </summary>
+        public static async Task<(string UserId, string Email, Partner Partner)> NewUserAsync(string gender = "male", string partnerNickname = "Sam", string partnerGender = "female")
+        {
+            Start();
+            var email = $"{Guid.NewGuid():N}@example.com";
+            var userId = (await CrossFirebaseAuth.Current.Instance.CreateUserWithEmailAndPasswordAsync(email, Password)).User.Uid;
+            await new AuthenticationService(new FirebaseService()).AddNewUserAsync(userId, gender, partnerNickname, partnerGender, email);
+            var partners = await UserDocument(userId).GetCollection(Partner.CollectionPath).GetDocumentsAsync();
+            return (userId, email, partners.ToObjects<Partner>().Single());
+        }
+
+        /// <summary>
+        /// Two new users connected through an invite code; each record is read back after. The
+        /// user, not the partner, is signed in.
+        /// </summary>
+        public static async Task<Couple> NewCoupleAsync()
+        {
+            var second = await NewUserAsync("female", "Alex", "male");
+            var first = await NewUserAsync("male", "Sam", "female");
+            var partnerService = new PartnerService();
+            var code = await partnerService.AddPartnerInviteCode(first.Partner.ID, first.UserId);
+            var secondUser = await ReadAsync<FirebaseUser>(UserDocument(second.UserId));
+            secondUser.ID = second.UserId;
+            Assert.True(await partnerService.ConnectPartners(code, secondUser, second.Partner, null));
+
+            return new Couple
+            {
+                UserId = first.UserId,
+                Email = first.Email,
+                Partner = await ReadAsync<Partner>(PartnerRecord(first.UserId, first.Partner.ID)),
+                PartnerUserId = second.UserId,
+                PartnersRecordOfUser = await ReadAsync<Partner>(PartnerRecord(second.UserId, second.Partner.ID))
+            };
+        }
 
         /// <summary>
         /// Starts a new App as the phone does, and waits until it shows the page of that name.
@@ -47,54 +95,47 @@ namespace ZenroTix.Tests
             return (App)Phone.App;
         }
 
+        /// <summary>
+        /// A new couple, with the app started and signed in as the user.
+        /// </summary>
+        public static async Task<Couple> LaunchSignedInAsync()
+        {
+            var couple = await NewCoupleAsync();
+            await LaunchAppAsync("");
+            var firebaseService = Resolve<IFirebaseService>();
+            await Phone.WaitUntil(() => firebaseService.IsLoggedIn.Value && firebaseService.CurrentFirebaseUser.Value != null && firebaseService.CurrentFirebaseUserPartnerList.Value?.Count > 0);
+            return couple;
+        }
+
         public static T Resolve<T>() => (T)((App)Phone.App).Container.Resolve(typeof(T));
 
         /// <summary>
-        /// The view model of the page in view: the top popup, else the innermost page.
+        /// Navigates as the app does from the page in view, and returns the view model of the page
+        /// that is then in view.
         /// </summary>
-        public static Task<T> ViewModelAsync<T>() where T : class
+        public static async Task<T> NavigateAsync<T>(string name, INavigationParameters parameters = null, bool? useModalNavigation = null) where T : class
         {
-            return Phone.RunAsync(() => (PageUtilities.GetTopPage(Phone.App.MainPage)?.BindingContext as T)
-                ?? throw new InvalidOperationException($"{typeof(T).Name} is not in view: {Phone.Describe()}"));
-        }
-
-        public static IDocumentReference PartnerRecord(string userId, string partnerId)
-        {
-            return Firestore.GetCollection(FirebaseUser.CollectionPath).GetDocument(userId).GetCollection(Partner.CollectionPath).GetDocument(partnerId);
+            await Phone.RunAsync(() => Resolve<INavigationService>().NavigateAsync(name, parameters, useModalNavigation));
+            return await ViewModelAsync<T>();
         }
 
         /// <summary>
-        /// A new user with its partner record, as onboarding makes them.
+        /// The view model of the page in view (the top popup, else the innermost page), once it is
+        /// a T.
         /// </summary>
-        public static async Task<(string UserId, Partner Partner)> NewUserAsync(string gender = "male", string partnerNickname = "Sam", string partnerGender = "female")
+        public static async Task<T> ViewModelAsync<T>() where T : class
         {
-            Start();
-            var userId = "user-" + Guid.NewGuid().ToString("N");
-            await new AuthenticationService(new FirebaseService()).AddNewUserAsync(userId, gender, partnerNickname, partnerGender, "");
-            var partners = await Firestore.GetCollection(FirebaseUser.CollectionPath).GetDocument(userId).GetCollection(Partner.CollectionPath).GetDocumentsAsync();
-            return (userId, partners.ToObjects<Partner>().Single());
+            await Phone.WaitUntil(() => PageUtilities.GetTopPage(Phone.App.MainPage)?.BindingContext is T);
+            return await Phone.RunAsync(() => (T)PageUtilities.GetTopPage(Phone.App.MainPage).BindingContext);
         }
 
         /// <summary>
-        /// Two new users connected through an invite code; each record is read back after.
+        /// Does on the UI thread what a tap does, and waits until the app gets where it should.
         /// </summary>
-        public static async Task<Couple> NewCoupleAsync()
+        public static async Task TapAsync(Action tap, Func<bool> until)
         {
-            var first = await NewUserAsync("male", "Alex", "female");
-            var second = await NewUserAsync("female", "Sam", "male");
-            var partnerService = new PartnerService();
-            var code = await partnerService.AddPartnerInviteCode(first.Partner.ID, first.UserId);
-            var secondUser = (await Firestore.GetCollection(FirebaseUser.CollectionPath).GetDocument(second.UserId).GetDocumentAsync()).ToObject<FirebaseUser>();
-            secondUser.ID = second.UserId;
-            Assert.True(await partnerService.ConnectPartners(code, secondUser, second.Partner, null));
-
-            return new Couple
-            {
-                UserId = first.UserId,
-                Partner = (await PartnerRecord(first.UserId, first.Partner.ID).GetDocumentAsync()).ToObject<Partner>(),
-                PartnerUserId = second.UserId,
-                PartnersRecordOfUser = (await PartnerRecord(second.UserId, second.Partner.ID).GetDocumentAsync()).ToObject<Partner>()
-            };
+            await Phone.RunAsync(tap);
+            await Phone.WaitUntil(until);
         }
     }
 
@@ -104,6 +145,7 @@ namespace ZenroTix.Tests
     public class Couple
     {
         public string UserId { get; set; }
+        public string Email { get; set; }
         public Partner Partner { get; set; }
         public string PartnerUserId { get; set; }
         public Partner PartnersRecordOfUser { get; set; }

@@ -15,8 +15,8 @@ namespace ZenroTix.Tests.Services
             Assert.True(couple.Partner.IsConnected);
             Assert.Equal(couple.PartnerUserId, couple.Partner.UserId);
             Assert.Equal(couple.PartnersRecordOfUser.ID, couple.Partner.CurrentUserDocumentId);
-            Assert.Equal("Alex", couple.Partner.Nickname);
-            Assert.Equal("Sam", couple.Partner.CurrentUserNickname);
+            Assert.Equal("Sam", couple.Partner.Nickname);
+            Assert.Equal("Alex", couple.Partner.CurrentUserNickname);
             Assert.True(couple.PartnersRecordOfUser.IsConnected);
             Assert.Equal(couple.UserId, couple.PartnersRecordOfUser.UserId);
             Assert.Equal(couple.Partner.ID, couple.PartnersRecordOfUser.CurrentUserDocumentId);

@@ -42,7 +42,7 @@ namespace ZenroTix.Tests.Services
 
             await questionnaireService.UpdateSelectedPartnersLatestAnswersAsync(couple.Partner);
             var match = Assert.Single(await questionnaireService.GetMatchesByCategoryId("Alex", couple.Partner, "test-category"));
-            Assert.Equal("Would you give Alex a massage?", match.CurrentUserQuestionText);
+            Assert.Equal("Would you give Sam a massage?", match.CurrentUserQuestionText);
 
             await questionnaireService.SetDoneItValue(match.DocumentId, true);
             await questionnaireService.SetIncludeInGameOption(match.DocumentId, true);

@@ -1,0 +1,51 @@
+using System.Linq;
+using System.Threading.Tasks;
+using DeviceHost;
+using Prism.Navigation;
+using Xunit;
+using ZenroTix.Models;
+using ZenroTix.ViewModels;
+
+namespace ZenroTix.Tests.Jobs
+{
+    /// <summary>
+    /// Job 9: answering a category's questions and changing an answer.
+    /// </summary>
+    public class QuestionnaireTests
+    {
+        [Fact]
+        public async Task AnsweringACategory_StoresEachAnswer_AndAChangedAnswerReachesTheServer()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var categories = await TestDevice.NavigateAsync<QuestionnaireCategoryPageViewModel>("CustomNavigationPage?useTransparency=true/QuestionnaireCategoryPage", new NavigationParameters { { "SelectedPartner", couple.Partner } }, true);
+            await Phone.WaitUntil(() => categories.CategoryList?.Count > 0);
+            var category = await Phone.RunAsync(() => categories.CategoryList.First(c => !c.IsPremium));
+
+            await Phone.RunAsync(() => categories.NavigateToQuestionnaireCategoryCommand.Execute(category));
+            var questionnaire = await TestDevice.ViewModelAsync<QuestionnairePageViewModel>();
+            await Phone.WaitUntil(() => questionnaire.CurrentQuestion != null && !questionnaire.IsBusy);
+            for (var question = 0; question < category.NumOfQuestionsMF; question++)
+            {
+                var index = question;
+                await TestDevice.TapAsync(() => questionnaire.AnswerQuestionCommand.Execute("3"), () => questionnaire.CurrentQuestionIndex == index + 1 && !questionnaire.IsBusy);
+            }
+            Assert.True(questionnaire.HasCompletedCategory);
+
+            var answers = (await TestDevice.Firestore.GetCollection(Answer.CollectionPath).WhereEqualsTo("user_id", couple.UserId).GetDocumentsAsync()).ToObjects<Answer>().ToList();
+            Assert.Equal(category.NumOfQuestionsMF, answers.Count);
+            Assert.All(answers, a => Assert.Equal(3, a.Intensity));
+
+            await Phone.RunAsync(() => questionnaire.OpenChangeAnswersCommand.Execute());
+            var changeAnswers = await TestDevice.ViewModelAsync<ChangeAnswerPageViewModel>();
+            await Phone.WaitUntil(() => changeAnswers.CategoryAnswerList?.Count == category.NumOfQuestionsMF);
+            var changed = await Phone.RunAsync(() => changeAnswers.CategoryAnswerList[0]);
+            await Phone.RunAsync(() => changeAnswers.ChangeAnswerCommand.Execute(changed.QuestionId));
+            var popup = await TestDevice.ViewModelAsync<ChangeAnswerPopupViewModel>();
+            await TestDevice.TapAsync(() => popup.ChangeAnswerCommand.Execute("1"), () => Phone.Describe().EndsWith("ChangeAnswerPage"));
+
+            var stored = await TestDevice.ReadAsync<Answer>(TestDevice.Firestore.GetCollection(Answer.CollectionPath).GetDocument(changed.DocumentId));
+            Assert.Equal(1, stored.Intensity);
+            Assert.Equal(1, await Phone.RunAsync(() => changeAnswers.CategoryAnswerList[0].Intensity));
+        }
+    }
+}

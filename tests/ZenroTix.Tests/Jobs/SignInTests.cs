@@ -1,0 +1,96 @@
+using System;
+using System.Threading.Tasks;
+using DeviceHost;
+using Plugin.FacebookClient;
+using Plugin.FirebaseAuth;
+using Prism.Navigation;
+using Xunit;
+using ZenroTix.Models;
+using ZenroTix.Services;
+using ZenroTix.ViewModels;
+
+namespace ZenroTix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 3 to 5: signing in and creating an account from the onboarding.
+    /// </summary>
+    public class SignInTests
+    {
+        static async Task<IFirebaseService> StartSignedOutAsync()
+        {
+            TestDevice.Start();
+            CrossFirebaseAuth.Current.Instance.SignOut();
+            await TestDevice.LaunchAppAsync("");
+            var firebaseService = TestDevice.Resolve<IFirebaseService>();
+            await Phone.WaitUntil(() => firebaseService.IsInitialized.Value);
+            return firebaseService;
+        }
+
+        [Fact]
+        public async Task LogIn_WithEmailAndPassword_SignsTheUserIn_AndAWrongPasswordShowsAnError()
+        {
+            var user = await TestDevice.NewUserAsync();
+            var firebaseService = await StartSignedOutAsync();
+            var login = await TestDevice.NavigateAsync<OnBoardingLoginPageViewModel>("NavigationPage/OnBoardingLoginPage", useModalNavigation: true);
+
+            await TestDevice.TapAsync(() =>
+            {
+                login.LoginEmailAddress = user.Email;
+                login.LoginPassword = "wrong-password";
+                login.LoginCommand.Execute();
+            }, () => login.GenericErrorText == "Invalid username/password");
+            Assert.False(firebaseService.IsLoggedIn.Value);
+
+            await TestDevice.TapAsync(() =>
+            {
+                login.LoginPassword = TestDevice.Password;
+                login.LoginCommand.Execute();
+            }, () => firebaseService.IsLoggedIn.Value);
+            Assert.Equal(user.UserId, firebaseService.UserId.Value);
+        }
+
+        [Fact]
+        public async Task CreateAccount_DuringOnboarding_MakesTheAccountAndTheUserDocument()
+        {
+            await StartSignedOutAsync();
+            var parameters = new NavigationParameters { { "PartnerNickname", "Robin" }, { "CurrentUserGender", "female" }, { "PartnerGender", "male" } };
+            var createAccount = await TestDevice.NavigateAsync<OnBoardingCreateAccountPageViewModel>("NavigationPage/OnBoardingCreateAccountPage", parameters, true);
+            var email = $"{Guid.NewGuid():N}@example.com";
+
+            await TestDevice.TapAsync(() =>
+            {
+                createAccount.SignUpEmailAddress = email;
+                createAccount.SignUpPassword = "Longer-Password-1";
+                createAccount.SignUpCommand.Execute();
+            }, () => Phone.App.MainPage.Navigation.ModalStack.Count == 0);
+
+            var userId = CrossFirebaseAuth.Current.Instance.CurrentUser.Uid;
+            var user = await TestDevice.ReadAsync<FirebaseUser>(TestDevice.UserDocument(userId));
+            Assert.Equal(email, user.Email);
+            Assert.Equal("female", user.Gender);
+            var partners = await TestDevice.UserDocument(userId).GetCollection(Partner.CollectionPath).GetDocumentsAsync();
+            Assert.Equal("Robin", Assert.Single(partners.ToObjects<Partner>()).Nickname);
+        }
+
+        [Fact]
+        public async Task FacebookSignIn_WithTheUsersProfile_CreatesTheAccount_AndACancelledAppleSignInChangesNothing()
+        {
+            await StartSignedOutAsync();
+            var email = $"{Guid.NewGuid():N}@example.com";
+            FacebookClientImplementation.SetProfile($"{{\"id\":\"{Guid.NewGuid():N}\",\"email\":\"{email}\",\"first_name\":\"Kim\",\"gender\":\"female\"}}");
+            var parameters = new NavigationParameters { { "PartnerNickname", "Robin" }, { "CurrentUserGender", "female" }, { "PartnerGender", "male" } };
+            var createAccount = await TestDevice.NavigateAsync<OnBoardingCreateAccountPageViewModel>("NavigationPage/OnBoardingCreateAccountPage", parameters, true);
+
+            await TestDevice.TapAsync(() => createAccount.FacebookLoginCommand.Execute(), () => Phone.App.MainPage.Navigation.ModalStack.Count == 0);
+
+            var userId = CrossFirebaseAuth.Current.Instance.CurrentUser.Uid;
+            Assert.Equal(email, (await TestDevice.ReadAsync<FirebaseUser>(TestDevice.UserDocument(userId))).Email);
+
+            CrossFirebaseAuth.Current.Instance.SignOut();
+            var login = await TestDevice.NavigateAsync<OnBoardingLoginPageViewModel>("NavigationPage/OnBoardingLoginPage", useModalNavigation: true);
+            await Phone.RunAsync(() => login.AppleLoginCommand.Execute());
+            await Task.Delay(500);
+            Assert.Null(CrossFirebaseAuth.Current.Instance.CurrentUser);
+        }
+    }
+}
