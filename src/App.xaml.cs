@@ -56,6 +56,7 @@ namespace ZenroTix
             containerRegistry.RegisterForNavigation<AddPartnerPage>();
             containerRegistry.RegisterForNavigation<AnswerConfessionPage>();
             containerRegistry.RegisterForNavigation<ArticlesPage>();
+            containerRegistry.RegisterForNavigation<ChallengePage>();
             containerRegistry.RegisterForNavigation<ChangeAnswerPage>();
             containerRegistry.RegisterForNavigation<ChangeAnswerPopup>();
             containerRegistry.RegisterForNavigation<ChangeGenderPopup>();
@@ -63,9 +64,11 @@ namespace ZenroTix
             containerRegistry.RegisterForNavigation<ConfessionsPage>();
             containerRegistry.RegisterForNavigation<CustomChallengePage>();
             containerRegistry.RegisterForNavigation<CustomNavigationPage>();
+            containerRegistry.RegisterForNavigation<DashboardOnBoardingPage>();
             containerRegistry.RegisterForNavigation<EditFirstName>();
             containerRegistry.RegisterForNavigation<EditNicknamePopup>();
             containerRegistry.RegisterForNavigation<FilterMatchesPopup>();
+            containerRegistry.RegisterForNavigation<MainDashboardPage>();
             containerRegistry.RegisterForNavigation<MatchesChallengePage>();
             containerRegistry.RegisterForNavigation<OnBoardingCreateAccountPage>();
             containerRegistry.RegisterForNavigation<OnBoardingLoginPage>();
@@ -74,10 +77,21 @@ namespace ZenroTix
             containerRegistry.RegisterForNavigation<QuestionnaireCategoryPage>();
             containerRegistry.RegisterForNavigation<QuestionnairePage>();
             containerRegistry.RegisterForNavigation<RandomGamePage>();
+            containerRegistry.RegisterForNavigation<RGCategorySelectPage>();
             containerRegistry.RegisterForNavigation<SendChallengeTypePopup>();
             containerRegistry.RegisterForNavigation<SetCommandTimerPopup>();
             containerRegistry.RegisterForNavigation<ViewConfessionAnswerPage>();
+            containerRegistry.RegisterForNavigation<ViewMatchesPage>();
             containerRegistry.RegisterForNavigation<WinkListPage>();
+            containerRegistry.RegisterForNavigation<CustomTabbedPage>();
+            containerRegistry.RegisterForNavigation<SettingsPage>();
+            containerRegistry.RegisterForNavigation<GenderPage>();
+            containerRegistry.RegisterForNavigation<NotificationSettingsPage>();
+            containerRegistry.RegisterForNavigation<NoInternetPage>();
+            containerRegistry.RegisterForNavigation<ViewMatchesCategoryPage>();
+            containerRegistry.RegisterForNavigation<RandomGameHelpPage>();
+            containerRegistry.RegisterForNavigation<SendRewardPage>();
+            containerRegistry.RegisterForNavigation<CreateAccountPage, CreateAccountViewModel>();
             containerRegistry.RegisterForNavigation<UpgradePopup, UpgradePageViewModel>();
             containerRegistry.RegisterForNavigation<WinksPage, WinkPageViewModel>();
         }

@@ -11,6 +11,15 @@ namespace ZenroTix.Views
     public partial class RGCategorySelectPage : ContentPage
     {
         /// <summary>
+        /// The customize list shows each category as a tile made in code.
+        /// </summary>
+        public RGCategorySelectPage()
+        {
+            InitializeComponent();
+            BindableLayout.SetItemTemplate((BindableObject)CategoryListScrollView.Content, new DataTemplate(CreateCategoryItemView));
+        }
+
+        /// <summary>
         /// Builds one category tile for the FlexLayout: a 3x3 grid whose 1-unit outer rows and
         /// columns hold separators around a framed centre cell. Bindings resolve against the
         /// category item, except the count buttons, which reach the page's view model.

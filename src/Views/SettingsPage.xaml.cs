@@ -4,7 +4,6 @@ namespace ZenroTix.Views
     using Xamarin.Forms.Xaml;
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute(@"Views\Settings\SettingsPage.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class SettingsPage : global::Xamarin.Forms.ContentPage
     {

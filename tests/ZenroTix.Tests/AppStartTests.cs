@@ -11,28 +11,24 @@ namespace ZenroTix.Tests
     public class AppStartTests
     {
         [Fact]
-        public async Task NewUser_StartsSignedOut()
+        public async Task NewUser_LandsOnTheOnboarding()
         {
             TestDevice.Start();
             CrossFirebaseAuth.Current.Instance.SignOut();
 
-            await TestDevice.LaunchAppAsync("SplashScreenPage");
+            await TestDevice.LaunchAppAsync("DashboardOnBoardingPage");
 
-            var firebaseService = TestDevice.Resolve<IFirebaseService>();
-            await DeviceHost.Phone.WaitUntil(() => firebaseService.IsInitialized.Value);
-            Assert.False(firebaseService.IsLoggedIn.Value);
+            Assert.False(TestDevice.Resolve<IFirebaseService>().IsLoggedIn.Value);
         }
 
         [Fact]
-        public async Task SignedInUser_StartsSignedIn()
+        public async Task SignedInUser_LandsOnTheDashboardTab()
         {
             var user = await TestDevice.NewUserAsync();
 
-            await TestDevice.LaunchAppAsync("SplashScreenPage");
+            await TestDevice.LaunchAppAsync("CustomTabbedPage > MainDashboardPage");
 
-            var firebaseService = TestDevice.Resolve<IFirebaseService>();
-            await DeviceHost.Phone.WaitUntil(() => firebaseService.IsLoggedIn.Value);
-            Assert.Equal(user.UserId, firebaseService.UserId.Value);
+            Assert.Equal(user.UserId, TestDevice.Resolve<IFirebaseService>().UserId.Value);
         }
     }
 }

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ZenroTix.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NotificationSettingsPage : ContentPage
+    {
+        public NotificationSettingsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
