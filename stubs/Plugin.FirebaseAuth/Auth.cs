@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Plugin.FirebaseAuth
@@ -227,7 +228,18 @@ namespace Plugin.FirebaseAuth
                 _listeners.Add(listener);
             }
 
-            listener(this);
+            // Like the real SDK, the first call comes after the listener is added, on the caller's
+            // SynchronizationContext when it has one.
+            var context = SynchronizationContext.Current;
+            if (context != null)
+            {
+                context.Post(_ => listener(this), null);
+            }
+            else
+            {
+                listener(this);
+            }
+
             return new ListenerRegistration(() =>
             {
                 lock (_gate)

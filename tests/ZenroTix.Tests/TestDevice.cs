@@ -85,6 +85,27 @@ namespace ZenroTix.Tests
         }
 
         /// <summary>
+        /// Both partners answered the category's pair of questions on their phones, each wanting
+        /// it: one match for the user.
+        /// </summary>
+        public static async Task SeedMatchAsync(Couple couple, string categoryId = "romance")
+        {
+            var questions = ZenroTix.Helpers.JsonHelper.Instance.Populate<System.Collections.Generic.List<Question>>($"{categoryId}-mf");
+            async Task Answer(Question question, string userId, string partnerId)
+            {
+                await Firestore.GetCollection(Models.Answer.CollectionPath).CreateDocument().SetDataAsync(new Answer
+                {
+                    QuestionText = question.QuestionText, CategoryId = categoryId, Command = question.Command, WinkText = question.WinkText,
+                    QuestionId = question.QuestionId, RelatedQuestionId = question.RelatedQuestionId, Action = question.Action, Type = question.Type,
+                    Order = question.Order, IncludeInGame = true, Intensity = 3, UserId = userId, SelectedPartnerId = partnerId,
+                    ServerDateAnswered = new Timestamp(DateTime.Now)
+                });
+            }
+            await Answer(questions[0], couple.UserId, couple.Partner.ID);
+            await Answer(questions[1], couple.PartnerUserId, couple.PartnersRecordOfUser.ID);
+        }
+
+        /// <summary>
         /// Starts a new App as the phone does, and waits until it shows the page of that name.
         /// </summary>
         public static async Task<App> LaunchAppAsync(string expectedPage)

@@ -1,0 +1,71 @@
+using System.Linq;
+using System.Threading.Tasks;
+using DeviceHost;
+using Plugin.FirebaseAuth;
+using Prism.Common;
+using Rg.Plugins.Popup.Services;
+using Xunit;
+using ZenroTix.Models;
+using ZenroTix.Services;
+using ZenroTix.ViewModels;
+
+namespace ZenroTix.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 1, 2 and 7: the onboarding carousel and the main dashboard.
+    /// </summary>
+    public class DashboardTests
+    {
+        [Fact]
+        public async Task Onboarding_NicknameGendersAndFinish_MakeTheUserAndItsPartner_AndEndOnTheTabs()
+        {
+            TestDevice.Start();
+            CrossFirebaseAuth.Current.Instance.SignOut();
+            await TestDevice.LaunchAppAsync("DashboardOnBoardingPage");
+            var onboarding = await TestDevice.ViewModelAsync<DashboardOnBoardingPageViewModel>();
+
+            async Task Next(int expectedPosition) => await TestDevice.TapAsync(() => onboarding.NavigateNextCommand.Execute(), () => onboarding.OnBoardingViewPosition == expectedPosition && onboarding.CanNavigate);
+            await Next(1);
+            await Phone.RunAsync(() => onboarding.PartnerNickname = "Robin");
+            await Next(2);
+            await Phone.RunAsync(() => onboarding.SelectCurrentUserMaleCommand.Execute());
+            await Next(3);
+            await Phone.RunAsync(() => onboarding.SelectPartnerFemaleCommand.Execute());
+            await Next(4);
+            await Next(5);
+            await TestDevice.TapAsync(() => onboarding.NavigateNextCommand.Execute(), () => Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
+
+            var userId = TestDevice.Resolve<IFirebaseService>().UserId.Value;
+            Assert.Equal("male", (await TestDevice.ReadAsync<FirebaseUser>(TestDevice.UserDocument(userId))).Gender);
+            var partner = (await TestDevice.UserDocument(userId).GetCollection(Partner.CollectionPath).GetDocumentsAsync()).ToObjects<Partner>().Single();
+            Assert.Equal("Robin", partner.Nickname);
+            Assert.Equal("female", partner.Gender);
+        }
+
+        [Fact]
+        public async Task Dashboard_OpensEachFeature_AndEditsThePartnersNickname()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.WaitUntil(() => dashboard.SelectedPartner?.ID == couple.Partner.ID);
+
+            foreach (var option in await Phone.RunAsync(() => dashboard.DashboardOptions.ToList()))
+            {
+                await TestDevice.TapAsync(() => dashboard.NavigateToPageCommand.Execute(option.PageName), () => Phone.Describe().EndsWith(option.PageName) && dashboard.CanNavigate);
+                await TestDevice.TapAsync(() => Phone.App.MainPage.Navigation.PopModalAsync(), () => Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
+                await Phone.RunAsync(() => PopupNavigation.Instance.PopAllAsync());
+            }
+
+            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("EditNicknamePopup"));
+            var editNickname = await TestDevice.ViewModelAsync<EditNicknamePopupViewModel>();
+            await TestDevice.TapAsync(() =>
+            {
+                editNickname.Nickname = "Jamie";
+                editNickname.SubmitCommand.Execute();
+            }, () => PopupNavigation.Instance.PopupStack.Count == 0 && dashboard.SelectedPartner?.Nickname == "Jamie");
+
+            Assert.Equal("Jamie", (await TestDevice.ReadAsync<Partner>(TestDevice.PartnerRecord(couple.UserId, couple.Partner.ID))).Nickname);
+            Assert.Equal("Jamie", (await TestDevice.ReadAsync<Partner>(TestDevice.PartnerRecord(couple.PartnerUserId, couple.PartnersRecordOfUser.ID))).CurrentUserNickname);
+        }
+    }
+}
