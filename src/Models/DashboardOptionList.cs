@@ -17,8 +17,9 @@ namespace ZenroTix.Models
             }
             set 
             {
-                // Showing takes effect at once, hiding after 250 ms; until the pooled task runs,
-                // the getter still returns the old value.
+                // Showing takes effect at once, so a command run on the same tap reads it; hiding
+                // takes effect after 250 ms, on a pooled task.
+                if (value) _isDetailVisible = value;
                 Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));})   ;                 
                 
             } 

@@ -23,8 +23,9 @@ namespace ZenroTix.Models
             set
             {
                 // Hiding waits 250 ms so the collapse can finish first, while showing happens at
-                // once; the change is raised off the UI thread, and quick toggles can land out of
-                // order.
+                // once, so a command run on the same tap reads it; the change is raised off the UI
+                // thread, and quick toggles can land out of order.
+                if (value) _isDetailVisible = value;
                 Task.Run(async () =>
                 {
                     await Task.Delay(value ? 0 : 250);

@@ -27,6 +27,7 @@ namespace ZenroTix.Models
             {
                 // Same delayed collapse as the category group: showing is immediate, hiding waits
                 // 250 ms.
+                if (value) _isDetailVisible = value;
                 Task.Run(async () =>
                 {
                     await Task.Delay(value ? 0 : 250);

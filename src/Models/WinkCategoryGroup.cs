@@ -18,8 +18,9 @@ namespace ZenroTix.Models
             }
             set 
             {
-                // Shown at once, hidden after 250 ms; the getter returns the old value until the
-                // pooled task runs.
+                // Shown at once, so a command run on the same tap reads it; hidden after 250 ms, on
+                // a pooled task.
+                if (value) _isDetailVisible = value;
                 Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));}) ;                 
             }
         }

@@ -78,12 +78,13 @@ namespace ZenroTix.Services
                     var serverArticleList = result.ToObjects<Article>().ToList();
                     foreach (var article in serverArticleList)
                     {
-                        // An incoming article with an existing ID replaces the local entry instead
-                        // of being duplicated.
+                        // An incoming article with an existing ID replaces the local entry, and its
+                        // local row, instead of being duplicated.
                         var existingIndex = favoriteArticleList.FindIndex(x => x.ID == article.ID);
                         article.IsFavorite = true;
                         if (existingIndex > -1)
                         {
+                            article.LocalId = favoriteArticleList[existingIndex].LocalId;
                             favoriteArticleList[existingIndex] = article;
                         }
                         else

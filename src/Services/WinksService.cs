@@ -85,9 +85,9 @@ namespace ZenroTix.Services
                 // otherwise every received message is fetched.
                 if (localWinksList.Where(x => x.ToUserId == currentUserId).ToList().Count > 0)
                 {
-                    // The newest cached message may be one the current user sent, so received
-                    // messages between the last received and the last sent are never fetched.
-                    var latestWink = localWinksList.OrderByDescending(x => x.DateSent).First();
+                    // The cursor is the newest cached message received, so a message received
+                    // before one the current user sent later is still fetched.
+                    var latestWink = localWinksList.Where(x => x.ToUserId == currentUserId).OrderByDescending(x => x.DateSent).First();
                     // The cursor is rebuilt from the stored seconds and nanoseconds rather than
                     // from DateSent, so the server comparison is not skewed by DateTime rounding.
                     Timestamp timeStamp = new Timestamp(latestWink.TimestampSeconds, latestWink.TimestampNanoseconds);
@@ -173,7 +173,7 @@ namespace ZenroTix.Services
         }
 
         /// <summary>
-        /// Returns only received messages newer than the latest cached message, or an empty list
+        /// Returns only received messages newer than the latest cached received one, or an empty list
         /// when there is no cache, nothing new, or the query fails.
         /// </summary>
         public async Task<List<Wink>> GetLatestWinksList(string currentUserId, string partnerUserId)
@@ -183,7 +183,7 @@ namespace ZenroTix.Services
             // Without a received message in the cache there is no cursor, so nothing is fetched.
             if (localWinksList.Count > 0 && localWinksList.Where(x => x.ToUserId == currentUserId).ToList().Count > 0)
             {
-                var latestWink = localWinksList.OrderByDescending(x => x.DateSent).First();
+                var latestWink = localWinksList.Where(x => x.ToUserId == currentUserId).OrderByDescending(x => x.DateSent).First();
                 Timestamp timeStamp = new Timestamp(latestWink.TimestampSeconds, latestWink.TimestampNanoseconds);
 
                 try

@@ -316,7 +316,7 @@ namespace ZenroTix.ViewModels
                 // Make sure it's valid to be on this page.
                 // If the user is logged out or we are not initialized,
                 // go back to the SplashscreenPage to rehydrate
-                if (_firebaseService.CurrentFirebaseUser == null ||
+                if (_firebaseService.CurrentFirebaseUser.Value == null ||
                     string.IsNullOrEmpty(_firebaseService.UserId.Value))
                 {
                     // Force a reinitialization of the app data
@@ -324,7 +324,7 @@ namespace ZenroTix.ViewModels
 
                     // The leading slash resets the navigation stack, so the user cannot go back
                     // into the tabs without reinitialising.
-                    await _navigationService.NavigateAsync("/SplashScreenPageViewModel", null, false, true);
+                    await _navigationService.NavigateAsync("/SplashScreenPage", null, false, true);
 
                     // Returns without refreshing, because there is no user id to load achievements
                     // for.

@@ -184,6 +184,7 @@ namespace ZenroTix.ViewModels
                     }
                     if (CommunityConfessionAnswers.Count == 0)
                     {
+                        HasMoreCommunityAnswers = true;
                         var data = await _confessionService.GetCommunityConfessionAnswers(Confession.Order);
                         // The collection is replaced, not filled in place, so the view binds to
                         // one that already has the paging callback. The first page is added only
@@ -192,8 +193,8 @@ namespace ZenroTix.ViewModels
                         {
                             OnLoadMore = async () =>
                             {
-                                // HasMoreCommunityAnswers starts false and is never set true here,
-                                // so the callback returns an empty list unless that flag is set.
+                                // HasMoreCommunityAnswers is set true with the first page and false
+                                // once a page comes back empty.
                                 if (HasMoreCommunityAnswers)
                                 {
                                     // The next page is requested from the DateAnswered of the last

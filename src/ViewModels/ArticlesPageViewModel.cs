@@ -279,6 +279,12 @@ namespace ZenroTix.ViewModels
                     }
                 }
 
+                // Favourites whose article is not on the first page get an image of their own.
+                foreach (Article favorite in favoriteArticleList.Where(x => x.ImageSource == null))
+                {
+                    favorite.ImageSource = ImageSource.FromUri(new Uri(favorite.ImageUrl));
+                }
+
                 // ArticleList is replaced with a new collection here, so the Clear above only
                 // empties the old instance. Bindings move to this one when it is assigned.
                 ArticleList = new()
@@ -303,6 +309,7 @@ namespace ZenroTix.ViewModels
                                 foreach (Article item in moreArticleList)
                                 {
                                     item.ImageSource = ImageSource.FromUri(new Uri(item.ImageUrl));
+                                    item.IsFavorite = FavoriteArticleList.Any(x => x.ID == item.ID);
                                 }
                                 return moreArticleList;
                             }
@@ -360,7 +367,7 @@ namespace ZenroTix.ViewModels
                 // Make sure it's valid to be on this page.
                 // If the user is logged out or we are not initialized,
                 // go back to the SplashscreenPage to rehydrate
-                if (_firebaseService.CurrentFirebaseUser == null ||
+                if (_firebaseService.CurrentFirebaseUser.Value == null ||
                     string.IsNullOrEmpty(_firebaseService.UserId.Value))
                 {
                     // Force a reinitialization of the app data

@@ -489,9 +489,8 @@ namespace ZenroTix.ViewModels
         public override void OnSleep()
         {
             // Sleeping disposes all subscriptions; OnResume attaches them again. _disposables is
-            // readonly and is not recreated here, and anything added to a CompositeDisposable
-            // after it has been disposed is disposed straight away.
-            _disposables.Dispose();
+            // readonly, so it is cleared rather than disposed and can take the new ones.
+            _disposables.Clear();
             _challengeDisposables.Dispose();
             _rewardsDisposables.Dispose();
         }
@@ -664,6 +663,7 @@ namespace ZenroTix.ViewModels
                     var index = ListHelpers.FindIndexById(ReceivedRewardsList, reward.Id);
                     if (index > -1)
                     {
+                        reward.HasEnoughPoints = reward.PointCost <= SelectedPartner.CurrentUserChallengePoints;
                         ReceivedRewardsList[index] = reward;
 
                         try

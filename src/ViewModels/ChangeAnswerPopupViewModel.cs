@@ -46,6 +46,9 @@ namespace ZenroTix.ViewModels
         /// </summary>
         private async void ExecuteChangeAnswerCommand(object intensity)
         {
+            // The loading page is hidden only where it was shown: hiding pops whatever popup is on
+            // top, this one included.
+            var isLoadingPageShown = false;
             try
             {
                 var convertedIntensity = int.Parse((string)intensity);
@@ -56,20 +59,22 @@ namespace ZenroTix.ViewModels
                 if (convertedIntensity != AnswerToEdit.Intensity)
                 {
                     await ShowLoadingPage();
+                    isLoadingPageShown = true;
                     await _questionnaireService.UpdateAnswerIntensityAsync(AnswerToEdit.DocumentId, convertedIntensity);
                     IsUpdatingAnswer = true;
                     // The local Answer is updated only after the remote update succeeds, so a
                     // failure leaves the old value.
                     AnswerToEdit.Intensity = convertedIntensity;
                     navigationParameters.Add("EditedAnswer", AnswerToEdit);
+                    await HideLoadingPage();
                 }
 
-                await HideLoadingPage();
                 await _navigationService.GoBackAsync(navigationParameters);
             }
             catch (Exception ex)
             {
-                await HideLoadingPage();
+                if (isLoadingPageShown)
+                    await HideLoadingPage();
                 await _navigationService.GoBackAsync();
                 LogError(ex);
             }

@@ -425,26 +425,21 @@ namespace ZenroTix.ViewModels
         }
 
         /// <summary>
-        /// Reads SelectedPartnerMetadata, not the current user's list, so its result matches
-        /// GetSelectedPartnerUnlockedConfessions. Insert(0) reverses the source order.
+        /// Cards the current user unlocked and has not answered. Insert(0) reverses the source
+        /// order.
         /// </summary>
         List<Confession> GetCurrentUserUnlockedConfessions(ConfessionUserMetadataCombined combinedMetadata)
         {
             var confessionList = new List<Confession>();
 
-            foreach (var confession in combinedMetadata.SelectedPartnerMetadata.PurchasedConfessions.Where(x => { return !AnsweredConfessionIdList.Contains(x.Order); }))
+            foreach (var confession in combinedMetadata.CurrentUserMetadata.PurchasedConfessions.Where(x => { return !AnsweredConfessionIdList.Contains(x.Order); }))
             {
-                var hasPurchasedCurrentConfession = combinedMetadata.CurrentUserMetadata.PurchasedConfessions.FirstOrDefault(x => x.Order == confession.Order);
-                if (hasPurchasedCurrentConfession == null)
+                if (PartnerAnsweredConfessionIdList.Contains(confession.Order))
                 {
-                    if (PartnerAnsweredConfessionIdList.Contains(confession.Order))
-                    {
-                        confession.HasPartnerAnswered = true;
-                    }
-
-                    confessionList.Insert(0, confession);
-
+                    confession.HasPartnerAnswered = true;
                 }
+
+                confessionList.Insert(0, confession);
             }
 
             return confessionList;

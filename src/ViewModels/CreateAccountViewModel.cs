@@ -183,11 +183,11 @@ namespace ZenroTix.ViewModels
             try
             {
                 await ShowLoadingPage();
-                await _authenticationService.SendResetPasswordEmail(LoginEmailAddress);
+                var isSent = await _authenticationService.SendResetPasswordEmail(LoginEmailAddress);
 
                 // Success is reported through the error text field because the page has no
                 // separate status field.
-                GenericErrorText = "Password reset email sent";
+                GenericErrorText = isSent ? "Password reset email sent" : "Invalid email address";
 
                 await HideLoadingPage();
             }

@@ -245,7 +245,8 @@ namespace ZenroTix.ViewModels
 				catch (CloudFirestoreException ex)
 				{
 					// A Firestore failure logs out first, so the anonymous sign-in below replaces
-					// the current session. The loading page is not hidden on this path.
+					// the current session.
+					await HideLoadingPage();
 					_firebaseService.Logout();
 					// Sign in anonymously when logging out
 					var anonymousAuthResult = await CrossFirebaseAuth.Current.Instance.SignInAnonymouslyAsync();

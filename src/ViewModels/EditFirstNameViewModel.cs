@@ -48,7 +48,7 @@ namespace ZenroTix.ViewModels
         {
             // With no signed-in user or an empty id there is no document to update, so all popups
             // are closed and navigation restarts at the splash page.
-            if (_firebaseService.CurrentFirebaseUser == null ||
+            if (_firebaseService.CurrentFirebaseUser.Value == null ||
                 String.IsNullOrEmpty(_firebaseService.UserId.Value))
             {
                 await PopupNavigation.Instance.PopAllAsync();

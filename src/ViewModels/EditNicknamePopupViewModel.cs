@@ -64,9 +64,8 @@ namespace ZenroTix.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    // On failure the popup still closes; IsBusy is not reset in this path, only
-                    // the loading page is hidden.
-                    await HideLoadingPage();
+                    // On failure the popup still closes; IsBusy is not reset in this path. No
+                    // loading page was shown, so none is hidden.
                     await _navigationService.GoBackAsync();
 
                     LogError(ex);

@@ -98,7 +98,7 @@ namespace ZenroTix.ViewModels
         {
             if (parameters != null && parameters.ContainsKey("PreviousFilter"))
             {
-                CurrentFilter = parameters["PreviousFilter"].ToString();
+                CurrentFilter = parameters["PreviousFilter"]?.ToString();
             }
         }
 

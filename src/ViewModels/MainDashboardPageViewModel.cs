@@ -183,7 +183,7 @@ namespace ZenroTix.ViewModels
         {
             // Any missing user, user id, selection, or an empty partner list closes the Firebase
             // service. The callers then send the app back to the splash screen.
-            if (_firebaseService.CurrentFirebaseUser == null || string.IsNullOrEmpty(_firebaseService.UserId.Value) || SelectedPartner == null || _firebaseService.CurrentFirebaseUserPartnerList.Value.Count == 0)
+            if (_firebaseService.CurrentFirebaseUser.Value == null || string.IsNullOrEmpty(_firebaseService.UserId.Value) || SelectedPartner == null || _firebaseService.CurrentFirebaseUserPartnerList.Value.Count == 0)
             {
                 _firebaseService.Close();
                 return false;

@@ -257,7 +257,7 @@ namespace ZenroTix.ViewModels
 
             if (parameters.ContainsKey("SentChallenges"))
             {
-                SentChallenges = (List<PartnerChallenge>)parameters["SentChallenges"];
+                SentChallenges.AddRange((List<PartnerChallenge>)parameters["SentChallenges"]);
             }
         }
 

@@ -187,17 +187,17 @@ namespace ZenroTix.ViewModels
 
                 if (IsAppUpdatesNotificationsEnabled)
                 {
-                    // Here the field and the push topic are both "updates", while the model
-                    // property is AppUpdates.
+                    // The field is "updates", while the model property is AppUpdates and the push
+                    // topic is "app_updates", the one sign-up subscribes.
                     await _firestore.GetCollection(FirebaseUser.CollectionPath).GetDocument(_firebaseService.UserId.Value)
                                  .UpdateDataAsync(new FieldPath("notification_settings", "updates"), true);
-                    CrossFirebasePushNotification.Current.Subscribe("updates");
+                    CrossFirebasePushNotification.Current.Subscribe("app_updates");
                 }
                 else
                 {
                     await _firestore.GetCollection(FirebaseUser.CollectionPath).GetDocument(_firebaseService.UserId.Value)
                                  .UpdateDataAsync(new FieldPath("notification_settings", "updates"), false);
-                    CrossFirebasePushNotification.Current.Unsubscribe("updates");
+                    CrossFirebasePushNotification.Current.Unsubscribe("app_updates");
                 }
             }
             catch (Exception ex)

@@ -131,8 +131,8 @@ namespace ZenroTix.ViewModels
             try
             {
                 await ShowLoadingPage();
-                await _authenticationService.SendResetPasswordEmail(LoginEmailAddress);
-                GenericErrorText = "Password reset email sent";
+                var isSent = await _authenticationService.SendResetPasswordEmail(LoginEmailAddress);
+                GenericErrorText = isSent ? "Password reset email sent" : "Invalid email address";
                 await HideLoadingPage();
             }
             catch (Exception ex)

@@ -205,11 +205,11 @@ namespace ZenroTix.ViewModels
                 await HideLoadingPage();
             }
 
-            // Takes over the sent list handed back from the custom page so it carries on to the
-            // previous page.
+            // Adds the sent list handed back from the custom page, so the challenges of every
+            // visit carry on to the previous page.
             if (parameters.ContainsKey("SentChallenges"))
             {
-                SentChallenges = (List<PartnerChallenge>)parameters["SentChallenges"];
+                SentChallenges.AddRange((List<PartnerChallenge>)parameters["SentChallenges"]);
             }
         }
 

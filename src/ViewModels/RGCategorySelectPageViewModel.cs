@@ -230,11 +230,11 @@ namespace ZenroTix.ViewModels
                 }
 
                 // All leftover cards go to one randomly chosen category, and only if its
-                // TotalMatchCount covers them. Otherwise they are not placed at all, and the total
-                // stays below six.
+                // TotalMatchCount covers them with the cards it already has. Otherwise they are not
+                // placed at all, and the total stays below six.
                 var randomCategoryId = CategoryIdList[randomElement];
                 var randomCategory = CategoryList.First(x => x.ID == randomCategoryId);
-                if (randomCategory.TotalMatchCount >= remainder)
+                if (randomCategory.TotalMatchCount >= randomCategory.CardCount + remainder)
                 {
                     randomCategory.CardCount += remainder;
                 }

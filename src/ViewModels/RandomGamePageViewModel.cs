@@ -98,8 +98,9 @@ namespace ZenroTix.ViewModels
 
         public override void OnAppearing()
         {
-            // OnAppearing runs on each appearance, so the handler is added again each time;
-            // Destroy removes it only once.
+            // OnAppearing runs on each appearance, so the handler is taken off before it is added,
+            // to be attached once; Destroy removes it.
+            mainTimer.Elapsed -= DelayBetweenCommands;
             mainTimer.Elapsed += DelayBetweenCommands;
 
             mainTimer.AutoReset = false;
@@ -261,7 +262,8 @@ namespace ZenroTix.ViewModels
         }
 
         /// <summary>
-        /// Keeps the remaining time so PlayNextCommand can resume the same prompt.
+        /// Keeps the time already waited, so PlayNextCommand resumes the same prompt for the time
+        /// left.
         /// </summary>
         private void ExecutePauseAudioCommand()
         {
@@ -271,7 +273,7 @@ namespace ZenroTix.ViewModels
             {
                 mainTimer.Stop();
 
-                EllapsedTimerTime = mainTimer.TimeLeft;
+                EllapsedTimerTime = mainTimer.Interval - mainTimer.TimeLeft;
 
                 AudioInProgress = false;
             }
@@ -426,13 +428,10 @@ namespace ZenroTix.ViewModels
 
         /// <summary>
         /// Adds CardCount prompts from this category to RandomizedMatchList. Each timer's Index is
-        /// cardLoop, which restarts at 0 for every category, so with two categories of 3 cards the
-        /// timers carry indexes 0,1,2,0,1,2, not the list positions 0..5.
+        /// its prompt's position in RandomizedMatchList.
         /// </summary>
         private void GenerateMatches(List<Match> categoryMatchList, Category category)
         {
-            int cardLoop = 0;
-
             for (int i = 0; i < category.CardCount; i++)
             {
                 // generate random match
@@ -459,9 +458,7 @@ namespace ZenroTix.ViewModels
 
                 // Timers are later found by list position through Index, so these values must line
                 // up with RandomizedMatchList positions for a lookup to find the right timer.
-                MatchTimerList.Add(new RandomGameTimer { Index = cardLoop });
-
-                cardLoop++;
+                MatchTimerList.Add(new RandomGameTimer { Index = RandomizedMatchList.Count - 1 });
             }
         }
 

@@ -24,14 +24,16 @@ namespace ZenroTix.Views
 
         private void ListView_ItemDragging(object sender, ItemDraggingEventArgs e)
         {
-            // Only on Drop: Index values are swapped before MoveTo, while OldIndex and NewIndex
-            // still address the entries' pre-move positions.
+            // Only on Drop: the timers move with their prompts, then each takes its new position as
+            // its Index, so the rows between the two positions keep their timers too.
             if (e.Action == DragAction.Drop)
             {
-                ViewModel.MatchTimerList[e.OldIndex].Index = e.NewIndex;//Set Index for MatchTimers Saving.
-                ViewModel.MatchTimerList[e.NewIndex].Index = e.OldIndex;
-
                 (ViewModel.MatchTimerList).MoveTo(e.OldIndex, e.NewIndex);
+
+                for (var index = 0; index < ViewModel.MatchTimerList.Count; index++)
+                {
+                    ViewModel.MatchTimerList[index].Index = index;//Set Index for MatchTimers Saving.
+                }
             }
         }
 

@@ -1,6 +1,8 @@
 // Stand-in for the Prism.Forms package and its popup plugin (not served here): navigation by page
-// name. As in Prism, a failed navigation is logged and does not throw to the caller.
+// name. As in Prism, a failed navigation does not throw to the caller; it is logged and kept in
+// Errors.
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
 using Prism.Common;
@@ -21,6 +23,11 @@ namespace Prism.Navigation
         }
 
         /// <summary>
+        /// Every navigation that failed, for whoever looks at the phone's log.
+        /// </summary>
+        public static ConcurrentQueue<Exception> Errors { get; } = new ConcurrentQueue<Exception>();
+
+        /// <summary>
         /// The page whose view model this service belongs to; null for the application's.
         /// </summary>
         public Page Page { get; set; }
@@ -39,6 +46,7 @@ namespace Prism.Navigation
             }
             catch (Exception ex)
             {
+                Errors.Enqueue(ex);
                 Console.WriteLine($"[prism] navigation to {name} failed: {ex}");
             }
         }
@@ -129,6 +137,7 @@ namespace Prism.Navigation
             }
             catch (Exception ex)
             {
+                Errors.Enqueue(ex);
                 Console.WriteLine($"[prism] going back failed: {ex}");
             }
         }
@@ -150,6 +159,7 @@ namespace Prism.Navigation
             }
             catch (Exception ex)
             {
+                Errors.Enqueue(ex);
                 Console.WriteLine($"[prism] going back to the root failed: {ex}");
             }
         }

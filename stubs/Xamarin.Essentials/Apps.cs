@@ -2,6 +2,7 @@
 // phone): the browser, text to speech and the share sheet. Nothing is shown or said here: each
 // call logs what the device would open, say or share.
 using System;
+using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -38,8 +39,14 @@ namespace Xamarin.Essentials
 
     public static class TextToSpeech
     {
+        /// <summary>
+        /// What the device said, in order.
+        /// </summary>
+        public static ConcurrentQueue<string> Spoken { get; } = new ConcurrentQueue<string>();
+
         public static Task SpeakAsync(string text, SpeechOptions options, CancellationToken cancelToken = default)
         {
+            Spoken.Enqueue(text);
             Console.WriteLine($"[device] says \"{text}\"");
             return Task.CompletedTask;
         }

@@ -7,6 +7,7 @@ using Plugin.CloudFirestore;
 using Plugin.FirebaseAuth;
 using Prism.Common;
 using Prism.Navigation;
+using Xamarin.Forms;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -148,6 +149,21 @@ namespace ZenroTix.Tests
         {
             await Phone.WaitUntil(() => PageUtilities.GetTopPage(Phone.App.MainPage)?.BindingContext is T);
             return await Phone.RunAsync(() => (T)PageUtilities.GetTopPage(Phone.App.MainPage).BindingContext);
+        }
+
+        /// <summary>
+        /// The views of type T in the page, in the order they are laid out.
+        /// </summary>
+        public static System.Collections.Generic.List<T> FindViews<T>(Element root) where T : Element
+        {
+            var found = new System.Collections.Generic.List<T>();
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                if (child is T view)
+                    found.Add(view);
+                found.AddRange(FindViews<T>(child));
+            }
+            return found;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using DeviceHost;
 using Plugin.FirebaseAuth;
 using Prism.Common;
 using Rg.Plugins.Popup.Services;
+using Prism.Navigation;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -66,6 +67,39 @@ namespace ZenroTix.Tests.Jobs
 
             Assert.Equal("Jamie", (await TestDevice.ReadAsync<Partner>(TestDevice.PartnerRecord(couple.UserId, couple.Partner.ID))).Nickname);
             Assert.Equal("Jamie", (await TestDevice.ReadAsync<Partner>(TestDevice.PartnerRecord(couple.PartnerUserId, couple.PartnersRecordOfUser.ID))).CurrentUserNickname);
+        }
+
+        [Fact]
+        public async Task Dashboard_WithoutTheUsersDocument_GoesBackToTheSplash()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await TestDevice.UserDocument(couple.UserId).DeleteDocumentAsync();
+            await Phone.WaitUntil(() => TestDevice.Resolve<IFirebaseService>().CurrentFirebaseUser.Value == null);
+            var tabs = await Phone.RunAsync(() => Phone.App.MainPage);
+
+            await TestDevice.TapAsync(() => dashboard.NavigateToPageCommand.Execute("WinksPage"), () => Phone.App.MainPage != tabs);
+        }
+
+        [Fact]
+        public async Task EditNickname_ThatFails_ClosesOnlyThePopup()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("EditNicknamePopup"));
+            var editNickname = await TestDevice.ViewModelAsync<EditNicknamePopupViewModel>();
+            await TestDevice.PartnerRecord(couple.UserId, couple.Partner.ID).DeleteDocumentAsync();
+            var failedNavigations = PageNavigationService.Errors.Count;
+
+            await TestDevice.TapAsync(() =>
+            {
+                editNickname.Nickname = "Jamie";
+                editNickname.SubmitCommand.Execute();
+            }, () => PopupNavigation.Instance.PopupStack.Count == 0);
+            await Task.Delay(100);
+
+            Assert.Equal("CustomTabbedPage > MainDashboardPage", await Phone.RunAsync(Phone.Describe));
+            Assert.Equal(failedNavigations, PageNavigationService.Errors.Count);
         }
     }
 }

@@ -3,6 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using DeviceHost;
 using Plugin.CloudFirestore;
+using Prism.Common;
+using Prism.Navigation;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -62,6 +66,113 @@ namespace ZenroTix.Tests.Jobs
             await TestDevice.TapAsync(() => honeyDo.RedeemRewardCommand.Execute(reward.Id), () => honeyDo.SelectedPartner.CurrentUserChallengePoints == 5);
             Assert.True((await TestDevice.ReadAsync<ChallengeReward>(TestDevice.Firestore.GetCollection(ChallengeReward.CollectionPath).GetDocument(reward.Id))).IsRedeemed);
             Assert.Equal(5, (await TestDevice.ReadAsync<Partner>(TestDevice.PartnerRecord(couple.PartnerUserId, couple.PartnersRecordOfUser.ID))).PartnerChallengePoints);
+        }
+
+        static async Task<ChallengePageViewModel> OpenHoneyDoListAsync()
+        {
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("ChallengePage"));
+            var honeyDo = await TestDevice.ViewModelAsync<ChallengePageViewModel>();
+            await Phone.WaitUntil(() => honeyDo.ReceivedChallengeList != null && PopupNavigation.Instance.PopupStack.Count == 0);
+            return honeyDo;
+        }
+
+        /// <summary>
+        /// Picks a way to send a challenge and returns the page it opens.
+        /// </summary>
+        static async Task<T> ChooseChallengeTypeAsync<T>(ChallengePageViewModel honeyDo, Action<SendChallengeTypePopupViewModel> choose) where T : class
+        {
+            await Phone.RunAsync(() => honeyDo.SendChallengeCommand.Execute());
+            var challengeType = await TestDevice.ViewModelAsync<SendChallengeTypePopupViewModel>();
+            await Phone.RunAsync(() => choose(challengeType));
+            return await TestDevice.ViewModelAsync<T>();
+        }
+
+        static async Task SendCustomChallengeAsync(string text)
+        {
+            var custom = await TestDevice.ViewModelAsync<CustomChallengePageViewModel>();
+            await TestDevice.TapAsync(() =>
+            {
+                custom.ChallengeText = text;
+                custom.SendChallengeCommand.Execute();
+            }, () => custom.ChallengeText == string.Empty);
+            await Phone.RunAsync(() => TestDevice.Resolve<INavigationService>().GoBackAsync());
+        }
+
+        [Fact]
+        public async Task HoneyDoList_AfterSleepAndResume_StillFollowsThePartnersRecord_AndAChangedRewardStaysAffordable()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await TestDevice.PartnerRecord(couple.UserId, couple.Partner.ID).UpdateDataAsync(new FieldPath("current_user_challenge_points"), 30);
+            var rewardId = await new ChallengeService(new SqliteDatabase<Answer>()).SaveSentReward(new ChallengeReward { Text = "A back rub", PointCost = 15, CreatedUserId = couple.PartnerUserId, ForPartnerUserId = couple.UserId, DateAdded = new Timestamp(DateTime.Today) });
+            var honeyDo = await OpenHoneyDoListAsync();
+            await Phone.WaitUntil(() => honeyDo.ReceivedRewardsList.SingleOrDefault()?.HasEnoughPoints == true);
+
+            await TestDevice.Firestore.GetCollection(ChallengeReward.CollectionPath).GetDocument(rewardId).UpdateDataAsync(new FieldPath("text"), "A long back rub");
+            await Phone.WaitUntil(() => honeyDo.ReceivedRewardsList.Single().Text == "A long back rub");
+            Assert.True(honeyDo.ReceivedRewardsList.Single().HasEnoughPoints);
+
+            await Phone.Sleep();
+            await Phone.Resume();
+            await new PartnerService().EditPartnerNicknameAsync(couple.PartnersRecordOfUser, couple.PartnerUserId, "Honey");
+            await Phone.WaitUntil(() => honeyDo.SelectedPartner.CurrentUserNickname == "Honey");
+        }
+
+        [Fact]
+        public async Task MatchChallenges_OpenByCategory_AndEveryChallengeSentFromThemReachesTheList()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await TestDevice.SeedMatchAsync(couple);
+            var honeyDo = await OpenHoneyDoListAsync();
+            var matches = await ChooseChallengeTypeAsync<MatchesChallengePageViewModel>(honeyDo, type => type.MatchChallengePageCommand.Execute());
+            await Phone.WaitUntil(() => matches.ChallengeCategoryGroupList?.Any(g => g.Id == "romance") == true && PopupNavigation.Instance.PopupStack.Count == 0);
+
+            await Phone.RunAsync(() => TestDevice.FindViews<Expander>(PageUtilities.GetTopPage(Phone.App.MainPage)).Single(e => e.ClassId == "romance").Tap());
+            await Phone.WaitUntil(() => matches.ChallengeCategoryGroupList.Single(g => g.Id == "romance").ChallengeList.Count == 1);
+
+            foreach (var text in new[] { "First match challenge", "Second match challenge" })
+            {
+                await Phone.RunAsync(() => matches.SendChallengeCommand.Execute(text));
+                await SendCustomChallengeAsync(text);
+                await TestDevice.ViewModelAsync<MatchesChallengePageViewModel>();
+            }
+            await Phone.RunAsync(() => TestDevice.Resolve<INavigationService>().GoBackAsync());
+
+            await Phone.WaitUntil(() => honeyDo.SentChallengeList.Count(c => c.Text.EndsWith("match challenge")) == 2);
+        }
+
+        [Fact]
+        public async Task PurchasedChallenges_OfTheUpgradedUser_ResizeTheirPack_AndEveryChallengeSentReachesTheList()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var productId = "zenrotix.bought-" + Guid.NewGuid().ToString("N");
+            await TestDevice.Firestore.GetCollection("metadatas").GetDocument("pricing").SetDataAsync(new AppPrice { UpgradeName = productId, Amount = 4.99m });
+            Plugin.InAppBilling.InAppBillingImplementation.AddOwnedPurchase(productId);
+            var upgrade = await TestDevice.NavigateAsync<UpgradePageViewModel>("NavigationPage/UpgradePage", null, true);
+            await Phone.WaitUntil(() => upgrade.AppPrice?.UpgradeName == productId && PopupNavigation.Instance.PopupStack.Count == 0);
+            await TestDevice.TapAsync(() => upgrade.UpgradeAppCommand.Execute(), () => TestDevice.Resolve<IFirebaseService>().CurrentFirebaseUser.Value.UpgradeStatus.IsUpgraded && Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
+
+            var honeyDo = await OpenHoneyDoListAsync();
+            var purchased = await ChooseChallengeTypeAsync<PurchasedChallengesPageViewModel>(honeyDo, type => type.PurchasedChallengePageCommand.Execute());
+            await Phone.WaitUntil(() => purchased.PurchasedChallengeGroupList?.Count == 3 && PopupNavigation.Instance.PopupStack.Count == 0);
+            string resized = null;
+            await Phone.RunAsync(() =>
+            {
+                var forceUpdate = purchased.ForceUpdateExpander;
+                purchased.ForceUpdateExpander = name => { resized = name; forceUpdate(name); };
+                TestDevice.FindViews<Expander>(PageUtilities.GetTopPage(Phone.App.MainPage)).First().Tap();
+            });
+            await Phone.WaitUntil(() => resized == "Flirt");
+
+            foreach (var text in new[] { "First pack challenge", "Second pack challenge" })
+            {
+                await Phone.RunAsync(() => purchased.SendChallengeCommand.Execute(text));
+                await SendCustomChallengeAsync(text);
+                await TestDevice.ViewModelAsync<PurchasedChallengesPageViewModel>();
+            }
+            await Phone.RunAsync(() => TestDevice.Resolve<INavigationService>().GoBackAsync());
+
+            await Phone.WaitUntil(() => honeyDo.SentChallengeList.Count(c => c.Text.EndsWith("pack challenge")) == 2);
         }
     }
 }

@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DeviceHost;
 using Prism.Navigation;
 using Xunit;
 using ZenroTix.Models;
+using ZenroTix.Services;
 using ZenroTix.ViewModels;
 
 namespace ZenroTix.Tests.Jobs
@@ -46,6 +48,24 @@ namespace ZenroTix.Tests.Jobs
             var stored = await TestDevice.ReadAsync<Answer>(TestDevice.Firestore.GetCollection(Answer.CollectionPath).GetDocument(changed.DocumentId));
             Assert.Equal(1, stored.Intensity);
             Assert.Equal(1, await Phone.RunAsync(() => changeAnswers.CategoryAnswerList[0].Intensity));
+        }
+
+        [Fact]
+        public async Task ChangeAnswerPopup_KeepingTheAnswer_ReturnsToTheChangeAnswerPage()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await TestDevice.Resolve<IQuestionnaireService>().SaveAnswerAsync(new Answer { QuestionText = "Would you write X a love letter?", CategoryId = "romance", QuestionId = "romance-mf-1", Order = 1, Intensity = 3, UserId = couple.UserId, SelectedPartnerId = couple.Partner.ID, Action = new List<string> { "give" }, Type = new List<string> { "gesture" }, LocalAction = "give", LocalType = "gesture" });
+            var parameters = new NavigationParameters { { "CategoryId", "romance" }, { "CategoryName", "Romance" }, { "SelectedPartner", couple.Partner } };
+            var changeAnswers = await TestDevice.NavigateAsync<ChangeAnswerPageViewModel>("NavigationPage/ChangeAnswerPage", parameters, true);
+            await Phone.WaitUntil(() => changeAnswers.CategoryAnswerList?.Count == 1 && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0);
+            var answer = await Phone.RunAsync(() => changeAnswers.CategoryAnswerList[0]);
+
+            await Phone.RunAsync(() => changeAnswers.ChangeAnswerCommand.Execute(answer.QuestionId));
+            var popup = await TestDevice.ViewModelAsync<ChangeAnswerPopupViewModel>();
+            await TestDevice.TapAsync(() => popup.ChangeAnswerCommand.Execute(answer.Intensity.ToString()), () => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0);
+            await Task.Delay(100);
+
+            Assert.Equal("NavigationPage > ChangeAnswerPage", await Phone.RunAsync(Phone.Describe));
         }
     }
 }

@@ -100,5 +100,55 @@ namespace ZenroTix.Tests.Jobs
             await Phone.SetNetworkAccess(NetworkAccess.Internet);
             await TestDevice.TapAsync(() => offline.CheckInternetCommand.Execute(), () => Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
         }
+
+        [Fact]
+        public async Task Notifications_TurningAppUpdatesOff_LeavesTheTopicSignUpJoined()
+        {
+            await TestDevice.LaunchSignedInAsync();
+            Assert.Contains("app_updates", CrossFirebasePushNotification.Current.SubscribedTopics);
+            var settings = await OpenSettingsTabAsync();
+
+            await Phone.RunAsync(() => settings.NavigateToPageCommand.Execute("NotificationSettingsPage"));
+            var notifications = await TestDevice.ViewModelAsync<NotificationSettingsPageViewModel>();
+            await Phone.WaitUntil(() => notifications.IsAppUpdatesNotificationsEnabled && notifications.AreSwitchesEnabled);
+            await TestDevice.TapAsync(() => notifications.IsAppUpdatesNotificationsEnabled = false, () => notifications.AreSwitchesEnabled);
+
+            Assert.DoesNotContain("app_updates", CrossFirebasePushNotification.Current.SubscribedTopics);
+        }
+
+        [Fact]
+        public async Task Account_ForgotPassword_OfAnUnknownEmail_SaysItWasNotSent()
+        {
+            await TestDevice.LaunchSignedInAsync();
+            var settings = await OpenSettingsTabAsync();
+            await Phone.RunAsync(() => settings.NavigateToPageCommand.Execute("CreateAccountPage"));
+            var account = await TestDevice.ViewModelAsync<CreateAccountViewModel>();
+
+            await TestDevice.TapAsync(() =>
+            {
+                account.LoginEmailAddress = $"{Guid.NewGuid():N}@example.com";
+                account.ForgotPasswordCommand.Execute();
+            }, () => !string.IsNullOrEmpty(account.GenericErrorText) && account.CanNavigate);
+
+            Assert.Equal("Invalid email address", account.GenericErrorText);
+        }
+
+        [Fact]
+        public async Task EditFirstName_WithoutTheUsersDocument_GoesBackToTheSplash()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var settings = await OpenSettingsTabAsync();
+            await Phone.RunAsync(() => settings.NavigateToPageCommand.Execute("EditFirstName"));
+            var firstName = await TestDevice.ViewModelAsync<EditFirstNameViewModel>();
+            await TestDevice.UserDocument(couple.UserId).DeleteDocumentAsync();
+            await Phone.WaitUntil(() => TestDevice.Resolve<IFirebaseService>().CurrentFirebaseUser.Value == null);
+            var tabs = await Phone.RunAsync(() => Phone.App.MainPage);
+
+            await TestDevice.TapAsync(() =>
+            {
+                firstName.FirstName = "Alex";
+                firstName.SubmitCommand.Execute();
+            }, () => Phone.App.MainPage != tabs && PopupNavigation.Instance.PopupStack.Count == 0);
+        }
     }
 }

@@ -4,6 +4,11 @@ using DeviceHost;
 using Plugin.FacebookClient;
 using Plugin.FirebaseAuth;
 using Prism.Navigation;
+using System.Collections.Generic;
+using System.Linq;
+using Prism.Common;
+using Xamarin.Essentials;
+using ZenroTix.Controls;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -91,6 +96,41 @@ namespace ZenroTix.Tests.Jobs
             await Phone.RunAsync(() => login.AppleLoginCommand.Execute());
             await Task.Delay(500);
             Assert.Null(CrossFirebaseAuth.Current.Instance.CurrentUser);
+        }
+
+        [Fact]
+        public async Task ForgotPassword_SaysWhetherTheEmailWasSent()
+        {
+            var user = await TestDevice.NewUserAsync();
+            await StartSignedOutAsync();
+            var login = await TestDevice.NavigateAsync<OnBoardingLoginPageViewModel>("NavigationPage/OnBoardingLoginPage", useModalNavigation: true);
+
+            await TestDevice.TapAsync(() =>
+            {
+                login.LoginEmailAddress = $"{Guid.NewGuid():N}@example.com";
+                login.ForgotPasswordCommand.Execute();
+            }, () => !string.IsNullOrEmpty(login.GenericErrorText) && login.CanNavigate);
+            Assert.Equal("Invalid email address", login.GenericErrorText);
+
+            await TestDevice.TapAsync(() =>
+            {
+                login.LoginEmailAddress = user.Email;
+                login.ForgotPasswordCommand.Execute();
+            }, () => login.GenericErrorText == "Password reset email sent");
+        }
+
+        [Fact]
+        public async Task AppleSignIn_OneTapSignsInOnce()
+        {
+            await StartSignedOutAsync();
+            var login = await TestDevice.NavigateAsync<OnBoardingLoginPageViewModel>("NavigationPage/OnBoardingLoginPage", useModalNavigation: true);
+            WebAuthenticator.NextResult = new WebAuthenticatorResult(new Dictionary<string, string> { { "id_token", Guid.NewGuid().ToString("N") }, { "access_token", "apple-access" }, { "email", "" }, { "name", "Kim" } });
+
+            await TestDevice.TapAsync(() => TestDevice.FindViews<AppleSignInButton>(PageUtilities.GetTopPage(Phone.App.MainPage)).Single().SendSignIn(),
+                () => Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
+
+            Assert.NotNull(CrossFirebaseAuth.Current.Instance.CurrentUser);
+            Assert.True(string.IsNullOrEmpty(login.GenericErrorText));
         }
     }
 }

@@ -1,6 +1,10 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using DeviceHost;
+using Prism.Navigation;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -37,6 +41,23 @@ namespace ZenroTix.Tests.Jobs
             await TestDevice.TapAsync(() => upgrade.UpgradeAppCommand.Execute(), () => !upgrade.IsBusy && upgrade.CanNavigate);
             Assert.Contains("not enabled", Acr.UserDialogs.UserDialogs.LastToast.Message);
             Assert.False(TestDevice.Resolve<IFirebaseService>().CurrentFirebaseUser.Value.UpgradeStatus.IsUpgraded);
+        }
+
+        [Fact]
+        public async Task UpgradePopup_ShowsTheSelfUpgradeOrThePartnerUpgradeButton_AsTheDashboardAsks()
+        {
+            await TestDevice.LaunchSignedInAsync();
+
+            async Task<bool[]> VisibleUpgradeButtonsAsync(NavigationParameters parameters)
+            {
+                await TestDevice.NavigateAsync<UpgradePageViewModel>("UpgradePopup", parameters);
+                var visible = await Phone.RunAsync(() => TestDevice.FindViews<Button>(PopupNavigation.Instance.PopupStack.Last()).Select(b => b.IsVisible).ToArray());
+                await Phone.RunAsync(() => PopupNavigation.Instance.PopAllAsync());
+                return visible;
+            }
+
+            Assert.Equal(new[] { true, false }, await VisibleUpgradeButtonsAsync(new NavigationParameters { { "IsManagingPartner", true } }));
+            Assert.Equal(new[] { false, true }, await VisibleUpgradeButtonsAsync(new NavigationParameters { { "IsManagingPartner", true }, { "IsPartnerUpgrading", true } }));
         }
     }
 }
