@@ -87,9 +87,9 @@ namespace ZenroTix.Tests
 
         /// <summary>
         /// Both partners answered the category's pair of questions on their phones, each wanting
-        /// it: one match for the user.
+        /// it: one match for the user; both ways round, two.
         /// </summary>
-        public static async Task SeedMatchAsync(Couple couple, string categoryId = "romance")
+        public static async Task SeedMatchAsync(Couple couple, string categoryId = "romance", bool bothWays = false)
         {
             var questions = ZenroTix.Helpers.JsonHelper.Instance.Populate<System.Collections.Generic.List<Question>>($"{categoryId}-mf");
             async Task Answer(Question question, string userId, string partnerId)
@@ -104,6 +104,11 @@ namespace ZenroTix.Tests
             }
             await Answer(questions[0], couple.UserId, couple.Partner.ID);
             await Answer(questions[1], couple.PartnerUserId, couple.PartnersRecordOfUser.ID);
+            if (bothWays)
+            {
+                await Answer(questions[1], couple.UserId, couple.Partner.ID);
+                await Answer(questions[0], couple.PartnerUserId, couple.PartnersRecordOfUser.ID);
+            }
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
 using DeviceHost;
+using Prism.Common;
+using Prism.Navigation;
+using Xamarin.Essentials;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -30,6 +33,13 @@ namespace ZenroTix.Tests.Jobs
             await Phone.RunAsync(() => matches.SetSelectedMatchCommand.Execute(match));
             await TestDevice.TapAsync(() => matches.HaveDoneItCommand.Execute(match.DocumentId), () => match.DoneIt);
             await TestDevice.TapAsync(() => matches.DontIncludeCommand.Execute(match.DocumentId), () => !match.IncludeInGame);
+
+            // The first filter opens with no previous filter.
+            var errors = PageNavigationService.Errors.Count;
+            await Phone.RunAsync(() => matches.FilterMatchesCommand.Execute());
+            var filter = await TestDevice.ViewModelAsync<FilterMatchesPopupViewModel>();
+            Assert.Equal(errors, PageNavigationService.Errors.Count);
+            await TestDevice.TapAsync(() => filter.FilterByNotDoneItCommand.Execute(), () => matches.MatchList.Count == 0);
 
             await Phone.WaitUntil(() => TestDevice.ReadAsync<Answer>(TestDevice.Firestore.GetCollection(Answer.CollectionPath).GetDocument(match.DocumentId)).Result is Answer a && a.DoneIt && !a.IncludeInGame);
             var local = (await TestDevice.Resolve<IQuestionnaireService>().GetLocalAnswersByCategoryAsync("romance", couple.Partner.ID)).Single();
@@ -64,6 +74,94 @@ namespace ZenroTix.Tests.Jobs
 
             await Phone.RunAsync(() => game.ViewRandomGameHelpCommand.Execute());
             await TestDevice.ViewModelAsync<RandomGameHelpPageViewModel>();
+        }
+
+        private static async Task<RandomGamePageViewModel> PlayAsync(params System.Func<RGCategorySelectPageViewModel, Prism.Commands.DelegateCommand>[] themes)
+        {
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("RGCategorySelectPage"));
+            var select = await TestDevice.ViewModelAsync<RGCategorySelectPageViewModel>();
+            await Phone.WaitUntil(() => select.CategoryList?.Count(c => c.TotalMatchCount > 0) >= themes.Length);
+            foreach (var theme in themes)
+                await Phone.RunAsync(() => theme(select).Execute());
+            // A category dealt more cards than it has matches would never finish drawing them.
+            Assert.All(select.CategoryList, c => Assert.InRange(c.CardCount, 0, c.TotalMatchCount));
+            await Phone.RunAsync(() => select.ContinueCommand.Execute());
+            var game = await TestDevice.ViewModelAsync<RandomGamePageViewModel>();
+            await Phone.WaitUntil(() => game.RandomizedMatchList?.Count == select.CategoryList.Sum(c => c.CardCount));
+            return game;
+        }
+
+        private static async Task<SetCommandTimerPopupViewModel> OpenTimerAsync(RandomGamePageViewModel game, int position)
+        {
+            await Phone.RunAsync(() => game.SetTimerCommand.Execute(game.RandomizedMatchList[position]));
+            return await TestDevice.ViewModelAsync<SetCommandTimerPopupViewModel>();
+        }
+
+        private static async Task SaveTimerAsync(SetCommandTimerPopupViewModel timer, double seconds)
+        {
+            await Phone.RunAsync(() => { timer.SecondsValue = seconds; timer.SaveTimerCommand.Execute(); });
+            await TestDevice.ViewModelAsync<RandomGamePageViewModel>();
+        }
+
+        [Fact]
+        public async Task RandomGame_LeftoverCards_GoOnlyWhereMatchesRemain()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            foreach (var category in new[] { "romance", "date-night", "adventure", "bucket-list" })
+                await TestDevice.SeedMatchAsync(couple, category, bothWays: true);
+
+            var game = await PlayAsync(s => s.FlirtySelectCommand, s => s.DownToBusinessSelectCommand, s => s.KinkySelectCommand, s => s.ExtremeSelectCommand);
+
+            Assert.Equal(4, game.RandomizedMatchList.Count);
+        }
+
+        [Fact]
+        public async Task RandomGame_Timers_StayWithTheirCardsAcrossCategoriesAndReorder()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await TestDevice.SeedMatchAsync(couple, "romance", bothWays: true);
+            await TestDevice.SeedMatchAsync(couple, "date-night");
+            var game = await PlayAsync(s => s.FlirtySelectCommand, s => s.DownToBusinessSelectCommand);
+
+            var third = await OpenTimerAsync(game, 2);
+            Assert.NotNull(third.Timer);
+            await SaveTimerAsync(third, 20);
+            await SaveTimerAsync(await OpenTimerAsync(game, 1), 40);
+
+            // The first card is held and dropped last; the other two move up with their timers.
+            var list = await Phone.RunAsync(() => TestDevice.FindViews<Syncfusion.ListView.XForms.SfListView>(PageUtilities.GetTopPage(Phone.App.MainPage)).Single());
+            await Phone.RunAsync(() => list.Drag(0, 2));
+            var moved = await OpenTimerAsync(game, 0);
+            Assert.Equal(40, moved.SecondsValue);
+            await SaveTimerAsync(moved, 40);
+            Assert.Equal(20, (await OpenTimerAsync(game, 1)).SecondsValue);
+        }
+
+        [Fact]
+        public async Task RandomGame_PausedCommand_ResumesForTheTimeLeftAndReadsEachCommandOnce()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await TestDevice.SeedMatchAsync(couple, "romance", bothWays: true);
+            var game = await PlayAsync(s => s.FlirtySelectCommand);
+            await Phone.RunAsync(() => game.ViewRandomGameHelpCommand.Execute());
+            await TestDevice.ViewModelAsync<RandomGameHelpPageViewModel>();
+            await Phone.RunAsync(() => TestDevice.Resolve<INavigationService>().GoBackAsync());
+            await SaveTimerAsync(await OpenTimerAsync(game, 0), 5);
+
+            var spoken = TextToSpeech.Spoken.Count;
+            await TestDevice.TapAsync(() => game.TextToSpeechCommand.Execute(), () => TextToSpeech.Spoken.Count == spoken + 1);
+            await Task.Delay(1000);
+            await Phone.RunAsync(() => game.PauseAudioCommand.Execute());
+            await TestDevice.TapAsync(() => game.TextToSpeechCommand.Execute(), () => game.AudioInProgress);
+
+            // About four of the five seconds are left, so the next command is not read yet.
+            await Task.Delay(2500);
+            Assert.Equal(spoken + 1, TextToSpeech.Spoken.Count);
+            await Phone.WaitUntil(() => TextToSpeech.Spoken.Count == spoken + 2);
+            await Task.Delay(500);
+            Assert.Equal(spoken + 2, TextToSpeech.Spoken.Count);
+            Assert.True(game.AudioInProgress);
         }
     }
 }
