@@ -67,6 +67,7 @@ namespace Plugin.CloudFirestore
 
         public Task<IDocumentSnapshot> GetDocumentAsync()
         {
+            Store.Instance.CheckGet();
             return Task.FromResult<IDocumentSnapshot>(new DocumentSnapshot(this, Store.Instance.Get(Path)));
         }
 

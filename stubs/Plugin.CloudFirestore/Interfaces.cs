@@ -13,6 +13,12 @@ namespace Plugin.CloudFirestore
         /// Every instance reads and writes the one in-memory store of this process.
         /// </summary>
         public IFirestore Instance { get; } = new Firestore();
+
+        /// <summary>
+        /// The server refuses the next get with this reason, as its rules would; only a test sets
+        /// it.
+        /// </summary>
+        public void RefuseNextGet(string reason) => Store.Instance.Refusal = reason;
     }
 
     public interface IFirestore

@@ -116,6 +116,7 @@ namespace Plugin.CloudFirestore
 
         public Task<IQuerySnapshot> GetDocumentsAsync()
         {
+            Store.Instance.CheckGet();
             return Task.FromResult<IQuerySnapshot>(new QuerySnapshot(Run()));
         }
 

@@ -19,6 +19,18 @@ namespace Plugin.CloudFirestore
             new Dictionary<string, SortedDictionary<string, Dictionary<string, object>>>();
         private readonly List<Watcher> _watchers = new List<Watcher>();
 
+        public string Refusal;
+
+        /// <summary>
+        /// Throws the refusal set for the next get, once.
+        /// </summary>
+        public void CheckGet()
+        {
+            var refusal = System.Threading.Interlocked.Exchange(ref Refusal, null);
+            if (refusal != null)
+                throw new CloudFirestoreException(refusal);
+        }
+
         public static string ParentOf(string path)
         {
             return path.Substring(0, path.LastIndexOf('/'));

@@ -17,8 +17,11 @@ namespace ZenroTix.Tests.Jobs
     /// </summary>
     public class DashboardTests
     {
-        [Fact]
-        public async Task Onboarding_NicknameGendersAndFinish_MakeTheUserAndItsPartner_AndEndOnTheTabs()
+        /// <summary>
+        /// A new user goes through the carousel and finishes it, with the server refusing the
+        /// first get when refusal is given.
+        /// </summary>
+        private static async Task OnboardAsync(string refusal = null)
         {
             TestDevice.Start();
             CrossFirebaseAuth.Current.Instance.SignOut();
@@ -34,13 +37,31 @@ namespace ZenroTix.Tests.Jobs
             await Phone.RunAsync(() => onboarding.SelectPartnerFemaleCommand.Execute());
             await Next(4);
             await Next(5);
+            if (refusal != null)
+                Plugin.CloudFirestore.CrossCloudFirestore.Current.RefuseNextGet(refusal);
             await TestDevice.TapAsync(() => onboarding.NavigateNextCommand.Execute(), () => Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
+        }
+
+        [Fact]
+        public async Task Onboarding_NicknameGendersAndFinish_MakeTheUserAndItsPartner_AndEndOnTheTabs()
+        {
+            await OnboardAsync();
 
             var userId = TestDevice.Resolve<IFirebaseService>().UserId.Value;
             Assert.Equal("male", (await TestDevice.ReadAsync<FirebaseUser>(TestDevice.UserDocument(userId))).Gender);
             var partner = (await TestDevice.UserDocument(userId).GetCollection(Partner.CollectionPath).GetDocumentsAsync()).ToObjects<Partner>().Single();
             Assert.Equal("Robin", partner.Nickname);
             Assert.Equal("female", partner.Gender);
+        }
+
+        [Fact]
+        public async Task Onboarding_WhenTheServerRefusesARead_StartsAgainAnonymously_WithoutTheLoadingPage()
+        {
+            await OnboardAsync("PERMISSION_DENIED");
+
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+            var userId = TestDevice.Resolve<IFirebaseService>().UserId.Value;
+            Assert.Equal("male", (await TestDevice.ReadAsync<FirebaseUser>(TestDevice.UserDocument(userId))).Gender);
         }
 
         [Fact]
