@@ -20,7 +20,7 @@ namespace ZenroTix.Tests.Jobs
         /// <summary>
         /// The free series, as the server holds it.
         /// </summary>
-        public static Task PublishFreeSeriesAsync()
+        private static Task PublishFreeSeriesAsync()
         {
             var free = new ConfessionSeries
             {
