@@ -285,14 +285,16 @@ namespace ZenroTix.ViewModels
                     favorite.ImageSource = ImageSource.FromUri(new Uri(favorite.ImageUrl));
                 }
 
+                HasMoreArticles = true;
+
                 // ArticleList is replaced with a new collection here, so the Clear above only
                 // empties the old instance. Bindings move to this one when it is assigned.
                 ArticleList = new()
                 {
                     OnLoadMore = async () =>
                     {
-                        // Once a page comes back empty, HasMoreArticles stays false; it is never
-                        // reset in the code shown, even by later refreshes.
+                        // Once a page comes back empty, HasMoreArticles stays false until a
+                        // refresh starts a new list.
                         if (HasMoreArticles)
                         {
                             // ArticleList.Last() throws on an empty list, so loading more relies
@@ -373,8 +375,8 @@ namespace ZenroTix.ViewModels
                     // Force a reinitialization of the app data
                     _firebaseService.SetIsInitialized(false);
 
-                    // The route here differs from the one used in the achievements page; both
-                    // start with a slash and reset the stack.
+                    // The same route as the achievements page; it starts with a slash and resets
+                    // the stack.
                     await _navigationService.NavigateAsync("/SplashScreenPage", null, false, true);
 
                     return;

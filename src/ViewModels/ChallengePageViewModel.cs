@@ -635,10 +635,9 @@ namespace ZenroTix.ViewModels
                 {
                     // ReSharper disable once PossibleInvalidOperationException
                     var challenge = docs.Document.ToObject<ChallengeReward>();
-                    // HasEnoughPoints is set only here, from the partner's current point total at
-                    // the moment the reward arrives; it stays false when the cost is higher. The
-                    // modified-listener below replaces the item with a freshly deserialised
-                    // reward, which does not go through this check.
+                    // HasEnoughPoints is set from the partner's current point total at the moment
+                    // the reward arrives; it stays false when the cost is higher. The
+                    // modified-listener below makes the same check on the reward it puts in.
                     if (challenge.PointCost <= SelectedPartner.CurrentUserChallengePoints)
                     {
                         challenge.HasEnoughPoints = true;

@@ -275,6 +275,7 @@ namespace ZenroTix.ViewModels
             PartnerList.Remove(tempPartner);
             PartnerList.Insert(index, SelectedPartner);
             SelectedPartner = tempPartner;
+            SelectedPartner.DisplayPicture = tempPartner.SelfUploadedPictureDefault ? tempPartner.SelfUploadedPicture : tempPartner.ProfilePicture;
             Preferences.Set("SelectedPartnerId", tempPartner.ID);
             SetUpgradeButtonDisplayValues();
         }

@@ -172,6 +172,10 @@ namespace ZenroTix.ViewModels
                 ShowCustomizeOptionsButton = true;
             }
 
+            // Themes share categories, so an ID can stand in the list twice; counts are worked
+            // out over the distinct IDs.
+            var categoryIds = CategoryIdList.Distinct().ToList();
+
             // Clearing every count first means categories that were dropped from CategoryIdList
             // end with zero cards, not a stale count.
             foreach (var category in CategoryList)
@@ -182,10 +186,10 @@ namespace ZenroTix.ViewModels
             // When six divides evenly by the number of chosen categories, each gets the same
             // share. For example, three categories get 6 / 3 = 2 cards each, and two categories
             // get 3 each.
-            if (totalCards % CategoryIdList.Count == 0)
+            if (totalCards % categoryIds.Count == 0)
             {
-                var numberOfMatches = totalCards / CategoryIdList.Count;
-                foreach (var categoryId in CategoryIdList)
+                var numberOfMatches = totalCards / categoryIds.Count;
+                foreach (var categoryId in categoryIds)
                 {
                     var category = CategoryList.First(x => x.ID == categoryId);
                     if (numberOfMatches <= category.TotalMatchCount)
@@ -206,15 +210,15 @@ namespace ZenroTix.ViewModels
             {
                 // In the uneven case, the cards that don't divide evenly are collected as the
                 // remainder. For example, four categories give 6 % 4 = 2 leftover cards.
-                var remainder = totalCards % CategoryIdList.Count;
+                var remainder = totalCards % categoryIds.Count;
                 var numOfElementsToDivide = totalCards - remainder;
                 // The upper bound is exclusive, so the result is always a valid index into
-                // CategoryIdList.
-                var randomElement = random.Next(0, CategoryIdList.Count);
-                foreach (var categoryId in CategoryIdList)
+                // categoryIds.
+                var randomElement = random.Next(0, categoryIds.Count);
+                foreach (var categoryId in categoryIds)
                 {
                     var category = CategoryList.First(x => x.ID == categoryId);
-                    var numberOfMatches = CategoryIdList.Count / numOfElementsToDivide;
+                    var numberOfMatches = categoryIds.Count / numOfElementsToDivide;
                     if (numberOfMatches <= category.TotalMatchCount)
                     {
                         category.CardCount = numberOfMatches;
@@ -232,7 +236,7 @@ namespace ZenroTix.ViewModels
                 // All leftover cards go to one randomly chosen category, and only if its
                 // TotalMatchCount covers them with the cards it already has. Otherwise they are not
                 // placed at all, and the total stays below six.
-                var randomCategoryId = CategoryIdList[randomElement];
+                var randomCategoryId = categoryIds[randomElement];
                 var randomCategory = CategoryList.First(x => x.ID == randomCategoryId);
                 if (randomCategory.TotalMatchCount >= randomCategory.CardCount + remainder)
                 {
@@ -561,13 +565,11 @@ namespace ZenroTix.ViewModels
                 if (MoviesSelected)
                 {
                     CategoryIdList.Add(category.ID);
-                    break;
                 }
                 else
                 {
                     CategoryIdList.Remove(category.ID);
                     category.CardCount = 0;
-                    break;
                 }
             }
             var matchesFound = false;

@@ -167,8 +167,8 @@ namespace ZenroTix.ViewModels
 
         /// <summary>
         /// Speaks the first prompt once, then arms mainTimer for the current prompt's time. When
-        /// EllapsedTimerTime is set by a pause, it resumes with the stored time and returns without
-        /// speaking.
+        /// EllapsedTimerTime is set by a pause, it resumes for the rest of the prompt's time and
+        /// returns without speaking.
         /// </summary>
         private async Task PlayNextCommand()
         {
@@ -190,8 +190,8 @@ namespace ZenroTix.ViewModels
                 // Times under 5 seconds, including an unset timer, fall back to 30000 ms.
                 if(timer.Minutes > 0 || timer.Seconds >= 5)
                 {
-                    // EllapsedTimerTime holds TimeLeft from the pause, and it is subtracted from
-                    // the full time here.
+                    // EllapsedTimerTime holds the time already waited over every pause, and it is
+                    // subtracted from the full time here.
                     mainTimer.Interval = timer.TimeMilliseconds - (EllapsedTimerTime > 0 ? EllapsedTimerTime : 0);
                 }
                 else
@@ -200,9 +200,6 @@ namespace ZenroTix.ViewModels
                 }
 
                 mainTimer.Start();
-
-                // Cleared so the next tick takes the normal path with a full interval.
-                EllapsedTimerTime = 0;
 
                 return;
             }
@@ -241,6 +238,9 @@ namespace ZenroTix.ViewModels
         {
             mainTimer.Stop();
 
+            // The prompt is done, so the time waited over its pauses is cleared.
+            EllapsedTimerTime = 0;
+
             PlayedMatches.Add(CurrentAudioMatch);
 
             // When TempMatchList empties, AudioInProgress is cleared and reading ends.
@@ -273,7 +273,7 @@ namespace ZenroTix.ViewModels
             {
                 mainTimer.Stop();
 
-                EllapsedTimerTime = mainTimer.Interval - mainTimer.TimeLeft;
+                EllapsedTimerTime += mainTimer.Interval - mainTimer.TimeLeft;
 
                 AudioInProgress = false;
             }
@@ -324,10 +324,20 @@ namespace ZenroTix.ViewModels
             {
                 Match selectedMatch = (Match)match;
 
-                // Removing shifts later list positions, while the timers keep their Index values.
+                // The card's timer goes with it, and later timers move down one position with
+                // their cards.
                 if (match != null)
                 {
+                    int index = RandomizedMatchList.IndexOf(selectedMatch);
+
                     RandomizedMatchList.Remove(selectedMatch);
+
+                    MatchTimerList.RemoveAll(x => x.Index == index);
+
+                    foreach (var timer in MatchTimerList.Where(x => x.Index > index))
+                    {
+                        timer.Index--;
+                    }
                 }
 
             }

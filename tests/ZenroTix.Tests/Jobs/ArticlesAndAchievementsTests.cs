@@ -111,6 +111,14 @@ namespace ZenroTix.Tests.Jobs
             await Phone.RunAsync(() => articles.ArticleList.LoadMoreAsync());
             await Phone.WaitUntil(() => articles.ArticleList.Any(a => a.ID == ids[5]));
             Assert.True(articles.ArticleList.Single(a => a.ID == ids[5]).IsFavorite);
+
+            // Scrolled past the last page, then back to the tab: the new list pages again.
+            while (articles.ArticleList.CanLoadMore)
+                await Phone.RunAsync(() => articles.ArticleList.LoadMoreAsync());
+            await Phone.RunAsync(() => articles.IsActive = false);
+            await TestDevice.TapAsync(() => articles.IsActive = true, () => articles.ArticleList?.Count == 5 && !articles.IsBusy);
+            await Phone.RunAsync(() => articles.ArticleList.LoadMoreAsync());
+            Assert.Contains(articles.ArticleList, a => a.ID == ids[5]);
         }
     }
 }

@@ -91,6 +91,21 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task Dashboard_ChoosingAnotherPartner_ShowsItsOwnPicture()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.WaitUntil(() => dashboard.SelectedPartner?.ID == couple.Partner.ID);
+            var other = new Partner { Nickname = "Robin", ProfilePicture = "https://pictures.example/profile.png", SelfUploadedPicture = "https://pictures.example/robin.png", SelfUploadedPictureDefault = true };
+            await TestDevice.UserDocument(couple.UserId).GetCollection(Partner.CollectionPath).CreateDocument().SetDataAsync(other);
+            await Phone.WaitUntil(() => dashboard.PartnerList.Any(p => p.Nickname == "Robin"));
+
+            await Phone.RunAsync(() => dashboard.ChangePartnerCommand.Execute(dashboard.PartnerList.Single(p => p.Nickname == "Robin").ID));
+
+            Assert.Equal("https://pictures.example/robin.png", dashboard.SelectedPartner.DisplayPicture);
+        }
+
+        [Fact]
         public async Task Dashboard_WithoutTheUsersDocument_GoesBackToTheSplash()
         {
             var couple = await TestDevice.LaunchSignedInAsync();

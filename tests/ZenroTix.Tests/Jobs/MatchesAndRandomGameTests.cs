@@ -81,7 +81,7 @@ namespace ZenroTix.Tests.Jobs
             var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
             await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("RGCategorySelectPage"));
             var select = await TestDevice.ViewModelAsync<RGCategorySelectPageViewModel>();
-            await Phone.WaitUntil(() => select.CategoryList?.Count(c => c.TotalMatchCount > 0) >= themes.Length);
+            await Phone.WaitUntil(() => select.CategoryList?.Any(c => c.TotalMatchCount > 0) == true);
             foreach (var theme in themes)
                 await Phone.RunAsync(() => theme(select).Execute());
             // A category dealt more cards than it has matches would never finish drawing them.
@@ -135,7 +135,27 @@ namespace ZenroTix.Tests.Jobs
             var moved = await OpenTimerAsync(game, 0);
             Assert.Equal(40, moved.SecondsValue);
             await SaveTimerAsync(moved, 40);
-            Assert.Equal(20, (await OpenTimerAsync(game, 1)).SecondsValue);
+            var second = await OpenTimerAsync(game, 1);
+            Assert.Equal(20, second.SecondsValue);
+            await SaveTimerAsync(second, 20);
+
+            // The first card is deleted with its timer; the next one moves up with its own.
+            await Phone.RunAsync(() => game.DeleteItemCommand.Execute(game.RandomizedMatchList[0]));
+            Assert.Equal(20, (await OpenTimerAsync(game, 0)).SecondsValue);
+        }
+
+        [Fact]
+        public async Task RandomGame_ThemesSharingCategories_DealEveryTaggedCategoryOnce()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            foreach (var category in new[] { "romance", "date-night", "adventure" })
+                await TestDevice.SeedMatchAsync(couple, category, bothWays: true);
+
+            // Movie Night adds Romance and Date Night; Flirty adds Romance and Whips and Chains
+            // Adventure again, so three categories share the six cards.
+            var game = await PlayAsync(s => s.FlirtySelectCommand, s => s.MoviesSelectCommand, s => s.KinkySelectCommand, s => s.ToysSelectCommand);
+
+            Assert.Equal(6, game.RandomizedMatchList.Count);
         }
 
         [Fact]
@@ -151,14 +171,17 @@ namespace ZenroTix.Tests.Jobs
 
             var spoken = TextToSpeech.Spoken.Count;
             await TestDevice.TapAsync(() => game.TextToSpeechCommand.Execute(), () => TextToSpeech.Spoken.Count == spoken + 1);
+            await Task.Delay(3000);
+            await Phone.RunAsync(() => game.PauseAudioCommand.Execute());
+            await TestDevice.TapAsync(() => game.TextToSpeechCommand.Execute(), () => game.AudioInProgress);
             await Task.Delay(1000);
+            Assert.Equal(spoken + 1, TextToSpeech.Spoken.Count);
             await Phone.RunAsync(() => game.PauseAudioCommand.Execute());
             await TestDevice.TapAsync(() => game.TextToSpeechCommand.Execute(), () => game.AudioInProgress);
 
-            // About four of the five seconds are left, so the next command is not read yet.
-            await Task.Delay(2500);
-            Assert.Equal(spoken + 1, TextToSpeech.Spoken.Count);
-            await Phone.WaitUntil(() => TextToSpeech.Spoken.Count == spoken + 2);
+            // Four of the five seconds were waited over the two pauses, so one is left.
+            await Task.Delay(2000);
+            Assert.Equal(spoken + 2, TextToSpeech.Spoken.Count);
             await Task.Delay(500);
             Assert.Equal(spoken + 2, TextToSpeech.Spoken.Count);
             Assert.True(game.AudioInProgress);

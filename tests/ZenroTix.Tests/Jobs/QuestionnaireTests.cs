@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DeviceHost;
+using Prism.Common;
 using Prism.Navigation;
+using Xamarin.Forms;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
@@ -26,6 +28,10 @@ namespace ZenroTix.Tests.Jobs
             await Phone.RunAsync(() => categories.NavigateToQuestionnaireCategoryCommand.Execute(category));
             var questionnaire = await TestDevice.ViewModelAsync<QuestionnairePageViewModel>();
             await Phone.WaitUntil(() => questionnaire.CurrentQuestion != null && !questionnaire.IsBusy);
+            // Under the page's "Would you..." the question goes on with its own words.
+            var page = await Phone.RunAsync(() => PageUtilities.GetTopPage(Phone.App.MainPage));
+            string Shown() => string.Concat(new[] { "Part1Text", "Part2Text", "Part3Text" }.Select(name => page.FindByName<Span>(name).Text));
+            await Phone.WaitUntil(() => Shown() == "...write Sam a love letter?");
             for (var question = 0; question < category.NumOfQuestionsMF; question++)
             {
                 var index = question;
