@@ -151,8 +151,8 @@ namespace ZenroTix.Tests.Jobs
             foreach (var category in new[] { "romance", "date-night", "adventure" })
                 await TestDevice.SeedMatchAsync(couple, category, bothWays: true);
 
-            // Movie Night adds Romance and Date Night; Flirty adds Romance and Whips and Chains
-            // Adventure again, so three categories share the six cards.
+            // Flirty and Movie Night both add Romance, Kinky and Whips and Chains both add
+            // Adventure, and Movie Night adds Date Night: three categories share the six cards.
             var game = await PlayAsync(s => s.FlirtySelectCommand, s => s.MoviesSelectCommand, s => s.KinkySelectCommand, s => s.ToysSelectCommand);
 
             Assert.Equal(6, game.RandomizedMatchList.Count);

@@ -60,7 +60,7 @@ namespace ZenroTix.Tests.Jobs
         public async Task ChangeAnswerPopup_KeepingTheAnswer_ReturnsToTheChangeAnswerPage()
         {
             var couple = await TestDevice.LaunchSignedInAsync();
-            await TestDevice.Resolve<IQuestionnaireService>().SaveAnswerAsync(new Answer { QuestionText = "Would you write X a love letter?", CategoryId = "romance", QuestionId = "romance-mf-1", Order = 1, Intensity = 3, UserId = couple.UserId, SelectedPartnerId = couple.Partner.ID, Action = new List<string> { "give" }, Type = new List<string> { "gesture" }, LocalAction = "give", LocalType = "gesture" });
+            await TestDevice.Resolve<IQuestionnaireService>().SaveAnswerAsync(new Answer { QuestionText = "write X a love letter", CategoryId = "romance", QuestionId = "romance-mf-1", Order = 1, Intensity = 3, UserId = couple.UserId, SelectedPartnerId = couple.Partner.ID, Action = new List<string> { "give" }, Type = new List<string> { "gesture" }, LocalAction = "give", LocalType = "gesture" });
             var parameters = new NavigationParameters { { "CategoryId", "romance" }, { "CategoryName", "Romance" }, { "SelectedPartner", couple.Partner } };
             var changeAnswers = await TestDevice.NavigateAsync<ChangeAnswerPageViewModel>("NavigationPage/ChangeAnswerPage", parameters, true);
             await Phone.WaitUntil(() => changeAnswers.CategoryAnswerList?.Count == 1 && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0);
