@@ -114,10 +114,9 @@ namespace ZenroTix.Services
             catch (Exception e)
             {
                 CrossFirebaseCrashlytics.Current.LogException(e);
-                // On any failure the error is logged and the whole sign-up is retried with the
-                // email cleared. The retry repeats until a commit succeeds, so the profile may end
-                // up stored without an email.
-                await AddNewUserAsync(userId, currentUserGender, partnerNickname, partnerGender, "").ConfigureAwait(false);
+                // On any failure the error is logged and passed on to the caller; nothing of the
+                // sign-up is stored.
+                throw;
             }
         }
 
@@ -578,8 +577,8 @@ namespace ZenroTix.Services
 
                 appleAccount.IdToken = auth?.IdToken;
                 appleAccount.AccessToken = auth?.AccessToken;
-                appleAccount.Email = auth.Properties["email"];
-                appleAccount.Name = auth.Properties["name"];
+                appleAccount.Email = auth?.Get("email");
+                appleAccount.Name = auth?.Get("name");
 
             }
             else
@@ -590,8 +589,8 @@ namespace ZenroTix.Services
 
                 appleAccount.IdToken = auth?.IdToken;
                 appleAccount.AccessToken = auth?.AccessToken;
-                appleAccount.Email = auth.Properties["email"];
-                appleAccount.Name = auth.Properties["name"];
+                appleAccount.Email = auth?.Get("email");
+                appleAccount.Name = auth?.Get("name");
             }
 
             return appleAccount;
@@ -617,9 +616,9 @@ namespace ZenroTix.Services
                     CrossFacebookClient.Current.Logout();
                 }
 
-                // The handler is attached on each call and detaches itself. The Exception it sets
-                // is checked right after the await, so it has to have fired by then for an error
-                // to be raised here.
+                // The handler is attached on each call and detaches itself, or is detached below
+                // when the request throws. The Exception it sets is checked right after the
+                // await, so it has to have fired by then for an error to be raised here.
                 CrossFacebookClient.Current.OnUserData += FacebookUserDataDelegate;
                 await CrossFacebookClient.Current.RequestUserDataAsync(fbRequestFields, fbPermisions, FacebookPermissionType.Read).ConfigureAwait(false);
                 if (Exception != null)
@@ -627,6 +626,7 @@ namespace ZenroTix.Services
             }
             catch (Exception e)
             {
+                CrossFacebookClient.Current.OnUserData -= FacebookUserDataDelegate;
                 throw e;
             }
 

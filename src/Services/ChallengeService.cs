@@ -208,11 +208,19 @@ namespace ZenroTix.Services
             };
 
             // The push message and the batch run at the same time. The message can reach the
-            // partner before the challenge document exists, and a failure of either task faults
-            // WhenAll, so the caller does not receive the new Id.
+            // partner before the challenge document exists. A failed commit reaches the caller; a
+            // failed push is only logged, as the challenge is saved.
             Task<IFCMResponse> fcmMessageTask = client.SendMessageAsync(message);
             Task commitTask = batch.CommitAsync();
-            await Task.WhenAll(fcmMessageTask, commitTask).ConfigureAwait(false);
+            await commitTask.ConfigureAwait(false);
+            try
+            {
+                await fcmMessageTask.ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                CrossFirebaseCrashlytics.Current.LogException(ex);
+            }
             return newChallengeDoc.Id;
         }
 
@@ -434,10 +442,18 @@ namespace ZenroTix.Services
             };
 
             // As with new challenges, the notification is sent alongside the commit and not after
-            // it.
+            // it, and a failed push is only logged.
             Task<IFCMResponse> fcmMessageTask = client.SendMessageAsync(message);
             Task commitTask = batch.CommitAsync();
-            await Task.WhenAll(fcmMessageTask, commitTask).ConfigureAwait(false);
+            await commitTask.ConfigureAwait(false);
+            try
+            {
+                await fcmMessageTask.ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                CrossFirebaseCrashlytics.Current.LogException(ex);
+            }
         }
 
         /// <summary>

@@ -151,13 +151,14 @@ namespace ZenroTix.Services
                     }
                 }
 
-                // Skipped when an exception is thrown, which leaves the listener registered and
-                // IsInitialized false, so a later call retries.
+                // Skipped when an exception is thrown, which leaves IsInitialized false, so a
+                // later call retries; the listener is then removed in the catch.
                 registration?.Remove();
                 _isInitialized.Value = true;
             }
             catch (Exception e)
             {
+                registration?.Remove();
                 CrossFirebaseCrashlytics.Current.LogException(e);
             }
         }

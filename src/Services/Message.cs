@@ -23,7 +23,8 @@ namespace ZenroTix.Services
         public string CollapseKey { get; set; }
 
         /// <summary>
-        /// Written as the enum member name. Null leaves the key out entirely.
+        /// Written as the member's EnumMember value, "normal" or "high". Null leaves the key out
+        /// entirely.
         /// </summary>
         [JsonProperty(PropertyName = "priority")]
         [JsonConverter(typeof(StringEnumConverter))]

@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using ZenroTix.Models;
 
 namespace ZenroTix.Services
@@ -7,7 +8,9 @@ namespace ZenroTix.Services
     /// </summary>
     public enum MessagePriority
     {
+        [EnumMember(Value = "normal")]
         Normal = 0,
+        [EnumMember(Value = "high")]
         High = 1,
     }
 }

@@ -93,10 +93,7 @@ namespace ZenroTix.Services
             var serverUpdate = batch.CommitAsync();
             var localUpdate = DeleteLocalAnswersByPartnerId(selectedPartner.ID);
 
-            // Every answer row in the local table is cleared before the batch commit and the
-            // partner-scoped delete are awaited, so answers kept for other partners are lost too.
-            // The partner-scoped delete then has nothing left to remove.
-            await DeleteLocalAnswersAsync();
+            // Only this partner's local rows are deleted; answers kept for other partners stay.
             await Task.WhenAll(new[] { serverUpdate, localUpdate }).ConfigureAwait(false);
         }
 

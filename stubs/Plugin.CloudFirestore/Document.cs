@@ -36,6 +36,7 @@ namespace Plugin.CloudFirestore
         {
             try
             {
+                Store.Instance.CheckWrite();
                 Store.Instance.Commit(writes().ToList());
                 return Task.CompletedTask;
             }

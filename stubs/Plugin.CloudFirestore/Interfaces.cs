@@ -19,6 +19,12 @@ namespace Plugin.CloudFirestore
         /// it.
         /// </summary>
         public void RefuseNextGet(string reason) => Store.Instance.Refusal = reason;
+
+        /// <summary>
+        /// The server refuses the next write or batch commit with this reason; only a test sets
+        /// it.
+        /// </summary>
+        public void RefuseNextWrite(string reason) => Store.Instance.WriteRefusal = reason;
     }
 
     public interface IFirestore

@@ -31,6 +31,18 @@ namespace Plugin.CloudFirestore
                 throw new CloudFirestoreException(refusal);
         }
 
+        public string WriteRefusal;
+
+        /// <summary>
+        /// Throws the refusal set for the next write, once.
+        /// </summary>
+        public void CheckWrite()
+        {
+            var refusal = System.Threading.Interlocked.Exchange(ref WriteRefusal, null);
+            if (refusal != null)
+                throw new CloudFirestoreException(refusal);
+        }
+
         public static string ParentOf(string path)
         {
             return path.Substring(0, path.LastIndexOf('/'));

@@ -52,6 +52,7 @@ namespace ZenroTix.Tests
             var received = JObject.Parse(Assert.Single(_server.Received));
             Assert.Equal("/topics/partner-1", (string)received["to"]);
             Assert.Equal("New Challenge", (string)received["notification"]["title"]);
+            Assert.Equal("high", (string)received["priority"]);
         }
 
         [Fact]

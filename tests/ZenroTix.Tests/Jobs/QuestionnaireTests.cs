@@ -13,7 +13,7 @@ using ZenroTix.ViewModels;
 namespace ZenroTix.Tests.Jobs
 {
     /// <summary>
-    /// Job 9: answering a category's questions and changing an answer.
+    /// Job 9: answering a category's questions, changing an answer and deleting the questionnaire.
     /// </summary>
     public class QuestionnaireTests
     {
@@ -54,6 +54,26 @@ namespace ZenroTix.Tests.Jobs
             var stored = await TestDevice.ReadAsync<Answer>(TestDevice.Firestore.GetCollection(Answer.CollectionPath).GetDocument(changed.DocumentId));
             Assert.Equal(1, stored.Intensity);
             Assert.Equal(1, await Phone.RunAsync(() => changeAnswers.CategoryAnswerList[0].Intensity));
+        }
+
+        [Fact]
+        public async Task DeleteQuestionnaire_ClearsThePartnersAnswers_AndKeepsAnotherPartnersLocalAnswers()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var questionnaireService = TestDevice.Resolve<IQuestionnaireService>();
+            Answer NewAnswer(string partnerId) => new Answer { QuestionText = "write X a love letter", CategoryId = "romance", QuestionId = "romance-mf-1", Order = 1, Intensity = 3, UserId = couple.UserId, SelectedPartnerId = partnerId, Action = new List<string> { "give" }, Type = new List<string> { "gesture" }, LocalAction = "give", LocalType = "gesture" };
+            var categories = await TestDevice.NavigateAsync<QuestionnaireCategoryPageViewModel>("CustomNavigationPage?useTransparency=true/QuestionnaireCategoryPage", new NavigationParameters { { "SelectedPartner", couple.Partner } }, true);
+            await Phone.WaitUntil(() => categories.CategoryList?.Count > 0 && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0);
+            await questionnaireService.SaveAnswerAsync(NewAnswer(couple.Partner.ID));
+            await questionnaireService.SaveAnswerAsync(NewAnswer("other-partner"));
+            var toastBefore = Acr.UserDialogs.UserDialogs.LastToast;
+
+            await TestDevice.TapAsync(() => categories.DeleteQuestionnaireCommand.Execute(), () => Acr.UserDialogs.UserDialogs.LastToast != toastBefore);
+
+            Assert.Equal("Success!", Acr.UserDialogs.UserDialogs.LastToast.Message);
+            Assert.True((await TestDevice.Firestore.GetCollection(Answer.CollectionPath).WhereEqualsTo("user_id", couple.UserId).WhereEqualsTo("partner_id", couple.Partner.ID).GetDocumentsAsync()).IsEmpty);
+            Assert.Equal(0, await questionnaireService.GetLocalAnswerCountAsync(couple.Partner.ID));
+            Assert.Equal(1, await questionnaireService.GetLocalAnswerCountAsync("other-partner"));
         }
 
         [Fact]

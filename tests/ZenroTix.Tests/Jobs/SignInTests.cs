@@ -124,7 +124,8 @@ namespace ZenroTix.Tests.Jobs
         {
             await StartSignedOutAsync();
             var login = await TestDevice.NavigateAsync<OnBoardingLoginPageViewModel>("NavigationPage/OnBoardingLoginPage", useModalNavigation: true);
-            WebAuthenticator.NextResult = new WebAuthenticatorResult(new Dictionary<string, string> { { "id_token", Guid.NewGuid().ToString("N") }, { "access_token", "apple-access" }, { "email", "" }, { "name", "Kim" } });
+            // As on a later authorization, Apple returns neither the e-mail nor the name.
+            WebAuthenticator.NextResult = new WebAuthenticatorResult(new Dictionary<string, string> { { "id_token", Guid.NewGuid().ToString("N") }, { "access_token", "apple-access" } });
 
             await TestDevice.TapAsync(() => TestDevice.FindViews<AppleSignInButton>(PageUtilities.GetTopPage(Phone.App.MainPage)).Single().SendSignIn(),
                 () => Phone.Describe() == "CustomTabbedPage > MainDashboardPage");

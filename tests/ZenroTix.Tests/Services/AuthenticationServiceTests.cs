@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Plugin.CloudFirestore;
 using Plugin.FirebaseAuth;
 using Xunit;
 using ZenroTix.Models;
@@ -26,6 +27,19 @@ namespace ZenroTix.Tests.Services
             Assert.Equal(1, partners.Count);
             Assert.Equal(userId, firebaseService.UserId.Value);
             Assert.True(firebaseService.IsLoggedIn.Value);
+        }
+
+        [Fact]
+        public async Task AddNewUser_WhenTheServerRefusesTheCommit_FailsAndStoresNothing()
+        {
+            TestDevice.Start();
+            var authenticationService = new AuthenticationService(new FirebaseService());
+            var userId = "user-" + Guid.NewGuid().ToString("N");
+            CrossCloudFirestore.Current.RefuseNextWrite("PERMISSION_DENIED");
+
+            await Assert.ThrowsAsync<CloudFirestoreException>(() => authenticationService.AddNewUserAsync(userId, "male", "Sam", "female", "kim@example.com"));
+
+            Assert.False((await TestDevice.UserDocument(userId).GetDocumentAsync()).Exists);
         }
 
         [Fact]

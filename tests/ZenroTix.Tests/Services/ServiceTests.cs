@@ -37,6 +37,27 @@ namespace ZenroTix.Tests.Services
 
             Assert.Equal("Second", latest.Single().Text);
         }
+
+        [Fact]
+        public async Task GetWinksList_FetchesWinksReceivedBeforeTheUsersNewestCachedOne()
+        {
+            var couple = await TestDevice.NewCoupleAsync();
+            var winksService = new WinksService(new SqliteDatabase<Wink>(), new QuestionnaireService(new SqliteDatabase<Answer>()));
+            var winks = TestDevice.Firestore.GetCollection(Wink.CollectionPath);
+            await winks.CreateDocument().SetDataAsync(NewWink(couple.PartnerUserId, couple.UserId, "First"));
+            await winksService.GetWinksList(couple.UserId, couple.PartnerUserId);
+            await Task.Delay(10);
+            await winks.CreateDocument().SetDataAsync(NewWink(couple.PartnerUserId, couple.UserId, "Second"));
+            await Task.Delay(10);
+            var mine = NewWink(couple.UserId, couple.PartnerUserId, "Mine");
+            mine.TimestampSeconds = mine.ServerDateSent.Seconds;
+            mine.TimestampNanoseconds = mine.ServerDateSent.Nanoseconds;
+            await winksService.SaveWink(mine);
+
+            var conversation = await winksService.GetWinksList(couple.UserId, couple.PartnerUserId);
+
+            Assert.Equal(new[] { "First", "Second", "Mine" }, conversation.Select(w => w.Text));
+        }
     }
 
     public class ConfessionServiceTests
