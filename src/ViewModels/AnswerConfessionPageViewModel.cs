@@ -274,7 +274,7 @@ namespace ZenroTix.ViewModels
 
                     // The service's returned answer is kept, not the local object, so the previous
                     // page receives whatever the service hands back.
-                    ConfessionAnswer = await _confessionService.SaveAnswer(confessionAnswer, ShouldSaveCommunityAnswer);
+                    ConfessionAnswer = await _confessionService.SaveAnswer(confessionAnswer, ShouldSaveCommunityAnswer && ShowSaveCommunityAnswer);
 
                     // DidSave must be set before GoBackAsync, because OnNavigatedFrom runs during
                     // that call and reads it.

@@ -159,9 +159,10 @@ namespace ZenroTix.ViewModels
             }
             catch (Exception e)
             {
-                // If opening fails, CanNavigate is not reset in this path, so commands that
-                // observe it stay disabled.
+                // If opening fails, CanNavigate is reset here too, so commands that observe it
+                // are enabled again.
                 LogError(e);
+                CanNavigate = true;
             }
         }
 
@@ -193,8 +194,13 @@ namespace ZenroTix.ViewModels
             catch (Exception e)
             {
                 // If the id is not found in ArticleList, the null dereference lands here and the
-                // article is not favourited.
+                // article is not favourited. A failed save hides the article's loading indicator.
                 LogError(e);
+                var article = ArticleList.FirstOrDefault(x => x.ID == articleId);
+                if (article != null)
+                {
+                    article.IsBusy = false;
+                }
             }
         }
 

@@ -384,7 +384,7 @@ namespace ZenroTix.ViewModels
                     catch
                     {
                     }
-                });
+                }).AddTo(_challengeDisposables);
         }
 
         private async void ExecuteCloseModalCommand()
@@ -694,7 +694,7 @@ namespace ZenroTix.ViewModels
                     catch
                     {
                     }
-                });
+                }).AddTo(_rewardsDisposables);
         }
         
         /// <summary>

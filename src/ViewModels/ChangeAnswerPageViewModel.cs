@@ -90,8 +90,9 @@ namespace ZenroTix.ViewModels
         {
             await ShowLoadingPage();
             var answers = await _questionnaireService.GetLocalAnswersByCategoryAsync(CategoryId, SelectedPartner.ID);
-            // Appends without clearing. The IsUpdatingAnswer check in OnNavigatedTo keeps a return
-            // from the popup without an edit from adding the answers a second time.
+            // The list is cleared first, so a refresh on an already filled list shows each answer
+            // once.
+            CategoryAnswerList.Clear();
             CategoryAnswerList.AddRange(ListHelpers.RemoveLinkText(ListHelpers.InsertPartnerName(answers, SelectedPartner.Nickname)));
             await HideLoadingPage();
         }

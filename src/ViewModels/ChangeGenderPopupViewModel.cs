@@ -102,9 +102,9 @@ namespace ZenroTix.ViewModels
                 if (confirmSelection)
                 {
                     await Continue("male");
-                    // The button is marked only after Continue returns, so a declined dialog
-                    // leaves the display as it was.
-                    IsMaleSelected = true;
+                    // The button is marked only after Continue returns and only if the sex was
+                    // saved, so a declined dialog or a failed save leaves the display as it was.
+                    IsMaleSelected = SelectedPartner.Gender == "male";
                 }
             }
         }
@@ -122,7 +122,7 @@ namespace ZenroTix.ViewModels
                 if (confirmSelection)
                 {
                     await Continue("female");
-                    IsFemaleSelected = true;
+                    IsFemaleSelected = SelectedPartner.Gender == "female";
                 }
             }
         }
@@ -140,17 +140,18 @@ namespace ZenroTix.ViewModels
             {
                 IsBusy = true;
 
+                // If the user is changing the gender of a partner, we need to remake the questionnaire
+                // It is deleted first, so a failed deletion leaves the old gender with it.
+                if (IsModifyingGender)
+                {
+                    await _questionnaireService.DeleteQuestionnaire(_firebaseService.UserId.Value, SelectedPartner);
+                }
+
                 // Set the gender of the selected partner
                 await _partnerService.UpdateSelectedPartnerGender(_firebaseService.UserId.Value, selectedGender, SelectedPartner);
                 // The local model is updated only after the server write succeeds, so a failure
                 // leaves it matching the old value.
                 SelectedPartner.Gender = selectedGender;
-
-                // If the user is changing the gender of a partner, we need to remake the questionnaire
-                if (IsModifyingGender)
-                {
-                    await _questionnaireService.DeleteQuestionnaire(_firebaseService.UserId.Value, SelectedPartner);
-                }
 
                 IsBusy = false;
 

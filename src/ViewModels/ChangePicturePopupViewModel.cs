@@ -180,7 +180,7 @@ namespace ZenroTix.ViewModels
 
                     // The stream is taken before the file is disposed and is then uploaded, so it
                     // must be read while open.
-                    var fileStream = file.GetStreamWithImageRotatedForExternalStorage();
+                    using var fileStream = file.GetStreamWithImageRotatedForExternalStorage();
 
                     var bucket = CrossFirebaseStorage.Current.Instance.RootReference.Bucket;
 
@@ -200,9 +200,8 @@ namespace ZenroTix.ViewModels
                     var uri = await reference.GetDownloadUrlAsync();
                     url = uri.OriginalString;
 
-                    // This update is not awaited, so a failing write is not caught here and the
-                    // local model is still changed below.
-                    _firestore.GetCollection(FirebaseUser.CollectionPath)
+                    // A failing write is caught below, and the local model is then left as it was.
+                    await _firestore.GetCollection(FirebaseUser.CollectionPath)
                         .GetDocument(_firebaseService.UserId.Value)
                         .GetCollection(Partner.CollectionPath)
                         .GetDocument(SelectedPartner.ID)

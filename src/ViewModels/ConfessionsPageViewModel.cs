@@ -302,6 +302,8 @@ namespace ZenroTix.ViewModels
                             }
                         }
 
+                        HasMoreAnsweredConfessions = true;
+
                         // The collection is replaced before the first page is added, so the paging
                         // callback is in place when the view binds to it.
                         AnsweredConfessionList = new InfiniteScrollCollection<ConfessionAnswer>

@@ -213,15 +213,15 @@ namespace ZenroTix.ViewModels
                     await ShowLoadingPage();
 
                     // Invite codes belong to the user signed in before this login, so they are
-                    // deleted before SignIn switches accounts.
+                    // read before SignIn switches accounts and deleted once it has succeeded.
                     var partners = _authenticationService.GetCurrentUserPartnerList();
+
+                    await _authenticationService.SignInWithEmailAndPassword(LoginEmailAddress, LoginPassword, true);
 
                     foreach (var partner in partners)
                     {
                         await _partnerService.DeletePartnerInviteCode(partner.ID);
                     }
-
-                    await _authenticationService.SignInWithEmailAndPassword(LoginEmailAddress, LoginPassword, true);
                     // Locally stored questionnaire answers are dropped, so answers from the
                     // previous session do not carry over to the new account.
                     await _questionnaireService.DeleteLocalAnswersAsync();
@@ -315,17 +315,18 @@ namespace ZenroTix.ViewModels
                 var signUpMethods = await _authenticationService.GetUserSignUpMethods(facebookProfile.Email);
 
                 // Sign-in happens only if this email was registered with Facebook. Old invite
-                // codes are cleared first, as in email login.
+                // codes are cleared once it succeeds, as in email login.
                 if (signUpMethods.Contains(UserSignUpMethod.Facebook))
                 {
                     var partners = _authenticationService.GetCurrentUserPartnerList();
+
+                    await _authenticationService.SignInWithFacebook(_authenticationService.AccessData.ActiveToken);
 
                     foreach (var partner in partners)
                     {
                         await _partnerService.DeletePartnerInviteCode(partner.ID);
                     }
 
-                    await _authenticationService.SignInWithFacebook(_authenticationService.AccessData.ActiveToken);
                     await _questionnaireService.DeleteLocalAnswersAsync();
                 }
                 else // No account or account is already registered with email or apple ID
@@ -409,8 +410,7 @@ namespace ZenroTix.ViewModels
             {
                 var signUpMethods = await _authenticationService.GetUserSignUpMethods(appleAccount.Email);
 
-                // Unlike the Facebook path, Apple sign-in does not delete partner invite codes
-                // first.
+                // Unlike the Facebook path, Apple sign-in does not delete partner invite codes.
                 if (signUpMethods.Contains(UserSignUpMethod.Apple))
                 {
                     await _authenticationService.SignInWithAppleFirebase(appleAccount.IdToken, appleAccount.AccessToken);
@@ -480,6 +480,11 @@ namespace ZenroTix.ViewModels
                 {
                     GenericErrorText = "Invalid email address";
                 }
+            }
+            catch (Exception ex)
+            {
+                await HideLoadingPage();
+                LogError(ex);
             }
 
             CanNavigate = true;

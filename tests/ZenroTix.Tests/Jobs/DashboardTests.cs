@@ -106,6 +106,41 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task ChangeGender_WhenTheOldQuestionnaireCannotBeDeleted_KeepsThePartnersGender()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.WaitUntil(() => dashboard.SelectedPartner?.ID == couple.Partner.ID);
+            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("ChangeGenderPopup"));
+            var gender = await TestDevice.ViewModelAsync<ChangeGenderPopupViewModel>();
+            Plugin.CloudFirestore.CrossCloudFirestore.Current.RefuseNextGet("UNAVAILABLE");
+
+            await TestDevice.TapAsync(() => gender.SelectMaleCommand.Execute(), () => PopupNavigation.Instance.PopupStack.Count == 0 && gender.CanNavigate);
+
+            Assert.Equal("female", (await TestDevice.ReadAsync<Partner>(TestDevice.PartnerRecord(couple.UserId, couple.Partner.ID))).Gender);
+            Assert.False(gender.IsMaleSelected);
+        }
+
+        [Fact]
+        public async Task ChangePicture_ThatTheServerDoesNotSave_LeavesThePartnersPictureAsItWas()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.WaitUntil(() => dashboard.SelectedPartner?.ID == couple.Partner.ID);
+            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("ChangePicturePopup"));
+            var picture = await TestDevice.ViewModelAsync<ChangePicturePopupViewModel>();
+            var photo = System.IO.Path.GetTempFileName();
+            await System.IO.File.WriteAllBytesAsync(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            Plugin.Media.MediaImplementation.SetNextPickedPhoto(photo);
+            Plugin.CloudFirestore.CrossCloudFirestore.Current.RefuseNextWrite("UNAVAILABLE");
+
+            await TestDevice.TapAsync(() => picture.UploadSelfUploadedPictureCommand.Execute(), () => picture.CanNavigate && !picture.IsBusy);
+
+            Assert.Null(dashboard.SelectedPartner.SelfUploadedPicture);
+            Assert.Null((await TestDevice.ReadAsync<Partner>(TestDevice.PartnerRecord(couple.UserId, couple.Partner.ID))).SelfUploadedPicture);
+        }
+
+        [Fact]
         public async Task Dashboard_WithoutTheUsersDocument_GoesBackToTheSplash()
         {
             var couple = await TestDevice.LaunchSignedInAsync();

@@ -119,6 +119,25 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task HoneyDoList_OnceClosed_NoLongerFollowsRemovedChallengesOrRewards()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var partnersPhone = new ChallengeService(new SqliteDatabase<Answer>());
+            var challengeId = await partnersPhone.SaveSentChallenge(new PartnerChallenge { CreatedUserId = couple.PartnerUserId, ForPartnerUserId = couple.UserId, Text = "Wash the car", PointValue = 20, DateAdded = new Timestamp(DateTime.Today), DueDate = new Timestamp(DateTime.Today.AddDays(1)) }, couple.PartnerUserId, couple.PartnersRecordOfUser);
+            var rewardId = await partnersPhone.SaveSentReward(new ChallengeReward { Text = "A back rub", PointCost = 15, CreatedUserId = couple.PartnerUserId, ForPartnerUserId = couple.UserId, DateAdded = new Timestamp(DateTime.Today) });
+            var honeyDo = await OpenHoneyDoListAsync();
+            await Phone.WaitUntil(() => honeyDo.ReceivedChallengeList.Count == 1 && honeyDo.ReceivedRewardsList.Count == 1);
+
+            await TestDevice.TapAsync(() => honeyDo.CloseModalCommand.Execute(), () => Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
+            await partnersPhone.DeleteChallenge(challengeId);
+            await partnersPhone.DeleteReward(rewardId);
+            await Phone.RunAsync(() => { });
+
+            Assert.Single(honeyDo.ReceivedChallengeList);
+            Assert.Single(honeyDo.ReceivedRewardsList);
+        }
+
+        [Fact]
         public async Task MatchChallenges_OpenByCategory_AndEveryChallengeSentFromThemReachesTheList()
         {
             var couple = await TestDevice.LaunchSignedInAsync();

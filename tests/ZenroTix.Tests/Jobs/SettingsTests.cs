@@ -87,6 +87,49 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task Account_SignUpThatTheServerRefuses_HidesTheLoadingPage()
+        {
+            TestDevice.Start();
+            var userId = (await CrossFirebaseAuth.Current.Instance.SignInAnonymouslyAsync()).User.Uid;
+            await new AuthenticationService(new FirebaseService()).AddNewUserAsync(userId, "male", "Sam", "female", "");
+            await TestDevice.LaunchAppAsync("CustomTabbedPage > MainDashboardPage");
+            var settings = await OpenSettingsTabAsync();
+            await Phone.RunAsync(() => settings.NavigateToPageCommand.Execute("CreateAccountPage"));
+            var account = await TestDevice.ViewModelAsync<CreateAccountViewModel>();
+            Plugin.CloudFirestore.CrossCloudFirestore.Current.RefuseNextWrite("UNAVAILABLE");
+
+            await TestDevice.TapAsync(() =>
+            {
+                account.SignUpEmailAddress = $"{Guid.NewGuid():N}@example.com";
+                account.SignUpPassword = "Longer-Password-1";
+                account.SignUpCommand.Execute();
+            }, () => account.CanNavigate && PopupNavigation.Instance.PopupStack.Count == 0);
+
+            Assert.EndsWith("CreateAccountPage", await Phone.RunAsync(Phone.Describe));
+        }
+
+        [Fact]
+        public async Task Account_LogInWithAWrongPassword_KeepsTheUsersInviteCodes()
+        {
+            var other = await TestDevice.NewUserAsync();
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var code = await new PartnerService().AddPartnerInviteCode(couple.Partner.ID, couple.UserId);
+            var settings = await OpenSettingsTabAsync();
+            await Phone.RunAsync(() => settings.NavigateToPageCommand.Execute("CreateAccountPage"));
+            var account = await TestDevice.ViewModelAsync<CreateAccountViewModel>();
+
+            await TestDevice.TapAsync(() =>
+            {
+                account.LoginEmailAddress = other.Email;
+                account.LoginPassword = "wrong-password";
+                account.LoginCommand.Execute();
+            }, () => account.GenericErrorText == "Invalid username/password" && account.CanNavigate);
+
+            Assert.True((await TestDevice.Firestore.GetCollection(InviteCode.CollectionPath).GetDocument(code).GetDocumentAsync()).Exists);
+            Assert.Equal(couple.UserId, TestDevice.Resolve<IFirebaseService>().UserId.Value);
+        }
+
+        [Fact]
         public async Task Offline_ShowsTheNoInternetPage_AndCheckingAgainReturns()
         {
             await TestDevice.LaunchSignedInAsync();
