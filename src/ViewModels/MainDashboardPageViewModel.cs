@@ -322,7 +322,7 @@ namespace ZenroTix.ViewModels
             }
             catch (Exception ex)
             {
-                // IsBusy is not reset on this path.
+                IsBusy = false;
                 AddingNewPartner = false;
                 LogError(ex);
             }
@@ -523,7 +523,7 @@ namespace ZenroTix.ViewModels
                         // taken as the new one and becomes the selection, overriding any stored or
                         // current choice. The stored id is updated so the choice survives a
                         // restart.
-                        SelectedPartner = _firebaseService.CurrentFirebaseUserPartnerList.Value.OrderByDescending(x => x.ConnectedAt).First();
+                        await SelectedPartnerChanged(_firebaseService.CurrentFirebaseUserPartnerList.Value.OrderByDescending(x => x.ConnectedAt).First());
                         Preferences.Set("SelectedPartnerId", SelectedPartner.ID);
                     }
                     else if (SelectedPartner is null)

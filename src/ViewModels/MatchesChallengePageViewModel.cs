@@ -184,8 +184,8 @@ namespace ZenroTix.ViewModels
                 }
             }
 
-            // The loading page is hidden on both branches; an exception above leaves it showing
-            // and HasMatches unchanged.
+            // The loading page is hidden on both branches; after an exception above the caller
+            // hides it, and HasMatches stays unchanged.
             if (CategoryList.Count > 0)
             {
                 await HideLoadingPage();
@@ -252,7 +252,15 @@ namespace ZenroTix.ViewModels
         {
             if (!parameters.ContainsKey("FromSentChallengePage"))
             {
-                await Refresh();
+                try
+                {
+                    await Refresh();
+                }
+                catch (Exception e)
+                {
+                    await HideLoadingPage();
+                    LogError(e);
+                }
             }
 
             if (parameters.ContainsKey("SentChallenges"))

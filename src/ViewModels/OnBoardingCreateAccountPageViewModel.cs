@@ -382,6 +382,11 @@ namespace ZenroTix.ViewModels
 					GenericErrorText = "Invalid email address";
 				}
 			}
+			catch (Exception ex)
+			{
+				await HideLoadingPage();
+				LogError(ex);
+			}
 			CanNavigate = true;
 		}
 

@@ -217,7 +217,14 @@ namespace ZenroTix.ViewModels
             if (achievementList.Count > 0)
             {
                 // The call is skipped when nothing new was earned.
-                await _firebaseService.AddAchievement(achievementList.ToArray());
+                try
+                {
+                    await _firebaseService.AddAchievement(achievementList.ToArray());
+                }
+                catch (Exception ex)
+                {
+                    LogError(ex);
+                }
             }
 
             base.OnNavigatedTo(parameters);

@@ -305,11 +305,11 @@ namespace ZenroTix.ViewModels
 
             CalculateMatchesForCategories();
 
-            // After the redistribution, the flag is cleared if any category of this theme ended
-            // with no cards. The IDs remain in CategoryIdList, however.
+            // After the redistribution, the flag is cleared if any category of this theme that has
+            // matches ended with no cards. The IDs remain in CategoryIdList, however.
             foreach (var category in selectedCategories)
             {
-                if (category.CardCount == 0)
+                if (category.CardCount == 0 && category.TotalMatchCount > 0)
                 {
                     FlirtySelected = false;
                 }
@@ -433,7 +433,7 @@ namespace ZenroTix.ViewModels
 
             foreach (var category in selectedCategories)
             {
-                if (category.CardCount == 0)
+                if (category.CardCount == 0 && category.TotalMatchCount > 0)
                 {
                     KinkySelected = false;
                 }
@@ -491,7 +491,7 @@ namespace ZenroTix.ViewModels
 
             foreach (var category in selectedCategories)
             {
-                if (category.CardCount == 0)
+                if (category.CardCount == 0 && category.TotalMatchCount > 0)
                 {
                     ToysSelected = false;
                 }
@@ -549,7 +549,7 @@ namespace ZenroTix.ViewModels
 
             foreach (var category in selectedCategories)
             {
-                if (category.CardCount == 0)
+                if (category.CardCount == 0 && category.TotalMatchCount > 0)
                 {
                     ExtremeSelected = false;
                 }
@@ -607,7 +607,7 @@ namespace ZenroTix.ViewModels
 
             foreach (var category in selectedCategories)
             {
-                if (category.CardCount == 0)
+                if (category.CardCount == 0 && category.TotalMatchCount > 0)
                 {
                     MoviesSelected = false;
                 }
@@ -693,6 +693,7 @@ namespace ZenroTix.ViewModels
                 return;
             }
 
+            CanNavigate = false;
             try
             {
                 var selectedCategories = new List<string>();
@@ -744,6 +745,8 @@ namespace ZenroTix.ViewModels
             {
                 LogError(e);
             }
+
+            CanNavigate = true;
         }
 
         /// <summary>

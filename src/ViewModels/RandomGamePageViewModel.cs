@@ -188,7 +188,7 @@ namespace ZenroTix.ViewModels
             if(EllapsedTimerTime > 0)
             {
                 // Times under 5 seconds, including an unset timer, fall back to 30000 ms.
-                if(timer.Minutes > 0 || timer.Seconds >= 5)
+                if(timer != null && (timer.Minutes > 0 || timer.Seconds >= 5))
                 {
                     // EllapsedTimerTime holds the time already waited over every pause, and it is
                     // subtracted from the full time here.
@@ -257,6 +257,12 @@ namespace ZenroTix.ViewModels
             await TextToSpeech.SpeakAsync(CurrentAudioMatch.DisplayCommand, settings);
 
             EllapsedTimerTime = 0;
+
+            // A pause while the prompt was spoken leaves its timer off; play starts it.
+            if (!AudioInProgress)
+            {
+                return;
+            }
 
             await PlayNextCommand();
         }

@@ -61,8 +61,8 @@ namespace ZenroTix.ViewModels
         }
 
         /// <summary>
-        /// Left out of automatic parameter mapping; OnNavigatedTo reads the "Timer" parameter only
-        /// to fill the sliders, so Timer must be set by other means before saving.
+        /// Filled from the "Timer" navigation parameter; AutoInitialize(false) only marks it as not
+        /// required. OnNavigatedTo reads the same parameter to fill the sliders.
         /// </summary>
         [AutoInitialize(false)]
         public RandomGameTimer Timer

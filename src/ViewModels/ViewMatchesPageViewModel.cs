@@ -315,11 +315,11 @@ namespace ZenroTix.ViewModels
                 await ShowLoadingPage();
                 CombinedMatchList = await _questionnaireService.GetMatchesByCategoryId(_firebaseService.CurrentFirebaseUser.Value.FirstName, SelectedPartner, Category.ID);
 
-                // On an empty result MatchList is not cleared, so rows from an earlier load stay
-                // in it while HasMatches turns false.
+                // On an empty result MatchList is cleared too, so no rows from an earlier load stay.
                 if (CombinedMatchList.Count <= 0)
                 {
                     HasMatches = false;
+                    MatchList.Clear();
                 }
                 else
                 {

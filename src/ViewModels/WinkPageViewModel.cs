@@ -180,6 +180,8 @@ namespace ZenroTix.ViewModels
 
                 HasWinks = true;
 
+                // The whole thread is loaded, so what was shown before is cleared first.
+                Messages.Clear();
                 foreach (var wink in winkList)
                 {
                     Messages.Add(new WinkMessage

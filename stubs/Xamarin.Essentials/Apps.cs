@@ -44,11 +44,16 @@ namespace Xamarin.Essentials
         /// </summary>
         public static ConcurrentQueue<string> Spoken { get; } = new ConcurrentQueue<string>();
 
+        /// <summary>
+        /// For tests: how long saying a text takes; none unless a test sets it.
+        /// </summary>
+        public static TimeSpan SpeakingTime { get; set; }
+
         public static Task SpeakAsync(string text, SpeechOptions options, CancellationToken cancelToken = default)
         {
             Spoken.Enqueue(text);
             Console.WriteLine($"[device] says \"{text}\"");
-            return Task.CompletedTask;
+            return Task.Delay(SpeakingTime);
         }
     }
 

@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Xunit;
 using ZenroTix.Models;
 using ZenroTix.Services;
+using ZenroTix.ViewModels;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -132,6 +133,20 @@ namespace ZenroTix.Tests
             var firebaseService = Resolve<IFirebaseService>();
             await Phone.WaitUntil(() => firebaseService.IsLoggedIn.Value && firebaseService.CurrentFirebaseUser.Value != null && firebaseService.CurrentFirebaseUserPartnerList.Value?.Count > 0);
             return couple;
+        }
+
+        /// <summary>
+        /// The user buys the upgrade on the upgrade page, the test having told billing that the
+        /// purchase is owned; it ends back on the dashboard.
+        /// </summary>
+        public static async Task BuyUpgradeAsync()
+        {
+            var productId = "zenrotix.bought-" + Guid.NewGuid().ToString("N");
+            await Firestore.GetCollection("metadatas").GetDocument("pricing").SetDataAsync(new AppPrice { UpgradeName = productId, Amount = 4.99m });
+            Plugin.InAppBilling.InAppBillingImplementation.AddOwnedPurchase(productId);
+            var upgrade = await NavigateAsync<UpgradePageViewModel>("NavigationPage/UpgradePage", null, true);
+            await Phone.WaitUntil(() => upgrade.AppPrice?.UpgradeName == productId && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0);
+            await TapAsync(() => upgrade.UpgradeAppCommand.Execute(), () => Resolve<IFirebaseService>().CurrentFirebaseUser.Value.UpgradeStatus.IsUpgraded && Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
         }
 
         public static T Resolve<T>() => (T)((App)Phone.App).Container.Resolve(typeof(T));

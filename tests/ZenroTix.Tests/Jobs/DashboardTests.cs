@@ -141,6 +141,21 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task AddPartner_ThatTheServerRefuses_LeavesTheDashboardNotBusy()
+        {
+            await TestDevice.LaunchSignedInAsync();
+            await TestDevice.BuyUpgradeAsync();
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            var wasBusy = false;
+            dashboard.PropertyChanged += (_, e) => wasBusy |= e.PropertyName == nameof(dashboard.IsBusy) && dashboard.IsBusy;
+            Plugin.CloudFirestore.CrossCloudFirestore.Current.RefuseNextWrite("UNAVAILABLE");
+
+            await TestDevice.TapAsync(() => dashboard.AddPartnerCommand.Execute(), () => wasBusy && !dashboard.IsBusy);
+
+            Assert.Single(TestDevice.Resolve<IFirebaseService>().CurrentFirebaseUserPartnerList.Value);
+        }
+
+        [Fact]
         public async Task Dashboard_WithoutTheUsersDocument_GoesBackToTheSplash()
         {
             var couple = await TestDevice.LaunchSignedInAsync();

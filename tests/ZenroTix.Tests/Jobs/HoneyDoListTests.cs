@@ -138,6 +138,24 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task MatchChallenges_WhenTheirAnswersCannotBeFetched_HideTheLoadingPage()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await new ChallengeService(new SqliteDatabase<Answer>()).SaveSentChallenge(new PartnerChallenge { CreatedUserId = couple.PartnerUserId, ForPartnerUserId = couple.UserId, Text = "Wash the car", PointValue = 20, DateAdded = new Timestamp(DateTime.Today), DueDate = new Timestamp(DateTime.Today.AddDays(1)) }, couple.PartnerUserId, couple.PartnersRecordOfUser);
+            var honeyDo = await OpenHoneyDoListAsync();
+            // The list's own load is over once the received challenge is in.
+            await Phone.WaitUntil(() => honeyDo.ReceivedChallengeList.Count == 1);
+
+            await ChooseChallengeTypeAsync<MatchesChallengePageViewModel>(honeyDo, type =>
+            {
+                CrossCloudFirestore.Current.RefuseNextGet("Failed to get documents because the client is offline.");
+                type.MatchChallengePageCommand.Execute();
+            });
+
+            await Phone.WaitUntil(() => Phone.Describe() == "NoInternetPage" && PopupNavigation.Instance.PopupStack.Count == 0);
+        }
+
+        [Fact]
         public async Task MatchChallenges_OpenByCategory_AndEveryChallengeSentFromThemReachesTheList()
         {
             var couple = await TestDevice.LaunchSignedInAsync();
@@ -164,12 +182,7 @@ namespace ZenroTix.Tests.Jobs
         public async Task PurchasedChallenges_OfTheUpgradedUser_ResizeTheirPack_AndEveryChallengeSentReachesTheList()
         {
             var couple = await TestDevice.LaunchSignedInAsync();
-            var productId = "zenrotix.bought-" + Guid.NewGuid().ToString("N");
-            await TestDevice.Firestore.GetCollection("metadatas").GetDocument("pricing").SetDataAsync(new AppPrice { UpgradeName = productId, Amount = 4.99m });
-            Plugin.InAppBilling.InAppBillingImplementation.AddOwnedPurchase(productId);
-            var upgrade = await TestDevice.NavigateAsync<UpgradePageViewModel>("NavigationPage/UpgradePage", null, true);
-            await Phone.WaitUntil(() => upgrade.AppPrice?.UpgradeName == productId && PopupNavigation.Instance.PopupStack.Count == 0);
-            await TestDevice.TapAsync(() => upgrade.UpgradeAppCommand.Execute(), () => TestDevice.Resolve<IFirebaseService>().CurrentFirebaseUser.Value.UpgradeStatus.IsUpgraded && Phone.Describe() == "CustomTabbedPage > MainDashboardPage");
+            await TestDevice.BuyUpgradeAsync();
 
             var honeyDo = await OpenHoneyDoListAsync();
             var purchased = await ChooseChallengeTypeAsync<PurchasedChallengesPageViewModel>(honeyDo, type => type.PurchasedChallengePageCommand.Execute());

@@ -76,6 +76,24 @@ namespace ZenroTix.Tests.Jobs
             await TestDevice.ViewModelAsync<RandomGameHelpPageViewModel>();
         }
 
+        [Fact]
+        public async Task RandomGame_ThemeWithACategoryWithoutMatches_StaysSelectedUntilTappedAgain()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await TestDevice.SeedMatchAsync(couple);
+            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
+            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("RGCategorySelectPage"));
+            var themes = await TestDevice.ViewModelAsync<RGCategorySelectPageViewModel>();
+            await Phone.WaitUntil(() => themes.CategoryList?.Any(c => c.ID == "romance" && c.TotalMatchCount == 1) == true);
+
+            // Movie Night holds romance, with a match, and date night, without one.
+            await TestDevice.TapAsync(() => themes.MoviesSelectCommand.Execute(), () => themes.CategoryList.Single(c => c.ID == "romance").CardCount == 1);
+            Assert.True(themes.MoviesSelected);
+
+            await TestDevice.TapAsync(() => themes.MoviesSelectCommand.Execute(), () => !themes.MoviesSelected);
+            Assert.All(themes.CategoryList, c => Assert.Equal(0, c.CardCount));
+        }
+
         private static async Task<RandomGamePageViewModel> PlayAsync(params System.Func<RGCategorySelectPageViewModel, Prism.Commands.DelegateCommand>[] themes)
         {
             var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
@@ -184,6 +202,35 @@ namespace ZenroTix.Tests.Jobs
             Assert.Equal(spoken + 2, TextToSpeech.Spoken.Count);
             await Task.Delay(500);
             Assert.Equal(spoken + 2, TextToSpeech.Spoken.Count);
+            Assert.True(game.AudioInProgress);
+        }
+
+        [Fact]
+        public async Task RandomGame_PausedWhileTheNextCommandIsSpoken_WaitsForPlay()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            await TestDevice.SeedMatchAsync(couple, "romance", bothWays: true);
+            var game = await PlayAsync(s => s.FlirtySelectCommand);
+            await SaveTimerAsync(await OpenTimerAsync(game, 0), 5);
+            await SaveTimerAsync(await OpenTimerAsync(game, 1), 5);
+            var spoken = TextToSpeech.Spoken.Count;
+            await TestDevice.TapAsync(() => game.TextToSpeechCommand.Execute(), () => TextToSpeech.Spoken.Count == spoken + 1);
+
+            TextToSpeech.SpeakingTime = System.TimeSpan.FromSeconds(1);
+            try
+            {
+                await Phone.WaitUntil(() => TextToSpeech.Spoken.Count == spoken + 2);
+                await Phone.RunAsync(() => game.PauseAudioCommand.Execute());
+                // Past the second command's five seconds: paused, it is not done.
+                await Task.Delay(7000);
+            }
+            finally
+            {
+                TextToSpeech.SpeakingTime = System.TimeSpan.Zero;
+            }
+
+            await TestDevice.TapAsync(() => game.TextToSpeechCommand.Execute(), () => game.AudioInProgress);
+            await Task.Delay(200);
             Assert.True(game.AudioInProgress);
         }
     }

@@ -77,6 +77,20 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task Categories_WhenAnEarnedAchievementCannotBeSavedOffline_ShowTheNoInternetPage()
+        {
+            var couple = await TestDevice.LaunchSignedInAsync();
+            var questionnaireService = TestDevice.Resolve<IQuestionnaireService>();
+            for (var order = 1; order <= 50; order++)
+                await questionnaireService.SaveAnswerAsync(new Answer { QuestionText = "write X a love letter", CategoryId = "romance", QuestionId = $"romance-mf-{order}", Order = order, Intensity = 3, UserId = couple.UserId, SelectedPartnerId = couple.Partner.ID, Action = new List<string> { "give" }, Type = new List<string> { "gesture" }, LocalAction = "give", LocalType = "gesture" });
+            Plugin.CloudFirestore.CrossCloudFirestore.Current.RefuseNextWrite("Failed to update the document because the client is offline.");
+
+            await TestDevice.NavigateAsync<QuestionnaireCategoryPageViewModel>("CustomNavigationPage?useTransparency=true/QuestionnaireCategoryPage", new NavigationParameters { { "SelectedPartner", couple.Partner } }, true);
+
+            await Phone.WaitUntil(() => Phone.Describe() == "NoInternetPage");
+        }
+
+        [Fact]
         public async Task ChangeAnswerPopup_KeepingTheAnswer_ReturnsToTheChangeAnswerPage()
         {
             var couple = await TestDevice.LaunchSignedInAsync();

@@ -78,6 +78,24 @@ namespace ZenroTix.Tests.Jobs
         }
 
         [Fact]
+        public async Task CreateAccount_DuringOnboarding_ThatTheServerRefuses_HidesTheLoadingPage()
+        {
+            await StartSignedOutAsync();
+            var parameters = new NavigationParameters { { "PartnerNickname", "Robin" }, { "CurrentUserGender", "female" }, { "PartnerGender", "male" } };
+            var createAccount = await TestDevice.NavigateAsync<OnBoardingCreateAccountPageViewModel>("NavigationPage/OnBoardingCreateAccountPage", parameters, true);
+            Plugin.CloudFirestore.CrossCloudFirestore.Current.RefuseNextWrite("UNAVAILABLE");
+
+            await TestDevice.TapAsync(() =>
+            {
+                createAccount.SignUpEmailAddress = $"{Guid.NewGuid():N}@example.com";
+                createAccount.SignUpPassword = "Longer-Password-1";
+                createAccount.SignUpCommand.Execute();
+            }, () => createAccount.CanNavigate && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0);
+
+            Assert.EndsWith("OnBoardingCreateAccountPage", await Phone.RunAsync(Phone.Describe));
+        }
+
+        [Fact]
         public async Task FacebookSignIn_WithTheUsersProfile_CreatesTheAccount_AndACancelledAppleSignInChangesNothing()
         {
             await StartSignedOutAsync();
