@@ -34,8 +34,12 @@ namespace ZenroTix.Views
 
         protected override void OnAppearing()
         {
-            // Handlers are attached on every appearance and stay attached after the page
-            // disappears. Only Destroy detaches them.
+            // Handlers are taken off before they are attached, so each stays attached once after
+            // the page disappears. Only Destroy detaches them.
+            ViewModel.ForceUpdateSentExpander -= ForceUpdateSentExpander;
+            ViewModel.ForceUpdateReceivedExpander -= ForceUpdateReceivedExpander;
+            ViewModel.ForceUpdateSentRewardExpander -= ForceUpdateSentRewardExpander;
+            ViewModel.ForceUpdateReceivedRewardExpander -= ForceUpdateReceivedRewardExpander;
             ViewModel.ForceUpdateSentExpander += ForceUpdateSentExpander;
             ViewModel.ForceUpdateReceivedExpander += ForceUpdateReceivedExpander;
             ViewModel.ForceUpdateSentRewardExpander += ForceUpdateSentRewardExpander;

@@ -18,7 +18,7 @@ namespace ZenroTix.Views
             {
                 InitializeComponent();
             }
-            catch (Exception e) { }
+            catch (Exception e) { throw; }
         }
     }
 }

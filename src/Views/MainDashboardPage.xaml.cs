@@ -27,6 +27,7 @@ namespace ZenroTix.Views
             }
             catch(Exception)
             {
+                throw;
             }
 
             var cardTemplate = new DataTemplate();

@@ -19,6 +19,7 @@ namespace ZenroTix.Views
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

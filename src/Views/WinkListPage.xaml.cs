@@ -16,6 +16,7 @@ namespace ZenroTix.Views
         }
         protected override void OnAppearing()
         {
+            ViewModel.ForceUpdateExpander -= ForceUpdateExpander;
             ViewModel.ForceUpdateExpander += ForceUpdateExpander;
         }
 

@@ -17,6 +17,7 @@ namespace ZenroTix.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            ViewModel.RefreshScrollDown -= RefreshScrollDown;
             ViewModel.RefreshScrollDown += RefreshScrollDown;
         }
 
