@@ -9,6 +9,7 @@ namespace ZenroTix.Models
         public string BrandIcon {get;set;}
         public string PageName {get; set;}
         private bool _isDetailVisible {get;set;}
+        private int _detailVisibleChanges;
         public bool IsDetailVisible 
         { 
             get 
@@ -18,9 +19,10 @@ namespace ZenroTix.Models
             set 
             {
                 // Showing takes effect at once, so a command run on the same tap reads it; hiding
-                // takes effect after 250 ms, on a pooled task.
+                // takes effect after 250 ms, on a pooled task, unless a later change came first.
                 if (value) _isDetailVisible = value;
-                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));})   ;                 
+                var change = ++_detailVisibleChanges;
+                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); if (change != _detailVisibleChanges) return; _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));})   ;                 
                 
             } 
         }

@@ -17,6 +17,7 @@ namespace ZenroTix.Models
         public string BrandIcon { get; set; }
 
         bool _isDetailVisible;
+        int _detailVisibleChanges;
         public bool IsDetailVisible
         {
             get => _isDetailVisible;
@@ -24,11 +25,13 @@ namespace ZenroTix.Models
             {
                 // Hiding waits 250 ms so the collapse can finish first, while showing happens at
                 // once, so a command run on the same tap reads it; the change is raised off the UI
-                // thread, and quick toggles can land out of order.
+                // thread, and a pending change is dropped when a later one came first.
                 if (value) _isDetailVisible = value;
+                var change = ++_detailVisibleChanges;
                 Task.Run(async () =>
                 {
                     await Task.Delay(value ? 0 : 250);
+                    if (change != _detailVisibleChanges) return;
                     _isDetailVisible = value;
                     OnPropertyChanged(nameof(IsDetailVisible));
                 });

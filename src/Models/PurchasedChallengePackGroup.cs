@@ -16,6 +16,7 @@ namespace ZenroTix.Models
         public List<ChallengePack> ChallengeList { get; set; }
 
         bool _isDetailVisible;
+        int _detailVisibleChanges;
         /// <summary>
         /// Excluded from JSON, so a pack loaded from the local database always starts collapsed.
         /// </summary>
@@ -26,11 +27,13 @@ namespace ZenroTix.Models
             set
             {
                 // Same delayed collapse as the category group: showing is immediate, hiding waits
-                // 250 ms.
+                // 250 ms and is dropped when a later change came first.
                 if (value) _isDetailVisible = value;
+                var change = ++_detailVisibleChanges;
                 Task.Run(async () =>
                 {
                     await Task.Delay(value ? 0 : 250);
+                    if (change != _detailVisibleChanges) return;
                     _isDetailVisible = value;
                     OnPropertyChanged(nameof(IsDetailVisible));
                 });

@@ -10,6 +10,7 @@ namespace ZenroTix.Models
         public string BrandIcon {get;set;}
 
         private bool _isDetailVisible;
+        private int _detailVisibleChanges;
         public bool IsDetailVisible
         {
             get
@@ -19,9 +20,10 @@ namespace ZenroTix.Models
             set 
             {
                 // Shown at once, so a command run on the same tap reads it; hidden after 250 ms, on
-                // a pooled task.
+                // a pooled task, unless a later change came first.
                 if (value) _isDetailVisible = value;
-                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));}) ;                 
+                var change = ++_detailVisibleChanges;
+                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); if (change != _detailVisibleChanges) return; _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));}) ;                 
             }
         }
 
