@@ -52,10 +52,7 @@ namespace ZenroTix.Tests.Jobs
         {
             var couple = await TestDevice.LaunchSignedInAsync();
             await TestDevice.SeedMatchAsync(couple);
-            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
-            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("RGCategorySelectPage"));
-            var themes = await TestDevice.ViewModelAsync<RGCategorySelectPageViewModel>();
-            await Phone.WaitUntil(() => themes.CategoryList?.Any(c => c.ID == "romance" && c.TotalMatchCount == 1) == true);
+            var themes = await OpenThemesAsync();
 
             await TestDevice.TapAsync(() => themes.FlirtySelectCommand.Execute(), () => themes.CategoryList.Single(c => c.ID == "romance").CardCount == 1);
             await Phone.RunAsync(() => themes.ContinueCommand.Execute());
@@ -81,10 +78,7 @@ namespace ZenroTix.Tests.Jobs
         {
             var couple = await TestDevice.LaunchSignedInAsync();
             await TestDevice.SeedMatchAsync(couple);
-            var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
-            await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("RGCategorySelectPage"));
-            var themes = await TestDevice.ViewModelAsync<RGCategorySelectPageViewModel>();
-            await Phone.WaitUntil(() => themes.CategoryList?.Any(c => c.ID == "romance" && c.TotalMatchCount == 1) == true);
+            var themes = await OpenThemesAsync();
 
             // Movie Night holds romance, with a match, and date night, without one.
             await TestDevice.TapAsync(() => themes.MoviesSelectCommand.Execute(), () => themes.CategoryList.Single(c => c.ID == "romance").CardCount == 1);
@@ -94,12 +88,21 @@ namespace ZenroTix.Tests.Jobs
             Assert.All(themes.CategoryList, c => Assert.Equal(0, c.CardCount));
         }
 
-        private static async Task<RandomGamePageViewModel> PlayAsync(params System.Func<RGCategorySelectPageViewModel, Prism.Commands.DelegateCommand>[] themes)
+        /// <summary>
+        /// Opens the random game's themes from the dashboard, once their match counts are in.
+        /// </summary>
+        private static async Task<RGCategorySelectPageViewModel> OpenThemesAsync()
         {
             var dashboard = await TestDevice.ViewModelAsync<MainDashboardPageViewModel>();
             await Phone.RunAsync(() => dashboard.NavigateToPageCommand.Execute("RGCategorySelectPage"));
-            var select = await TestDevice.ViewModelAsync<RGCategorySelectPageViewModel>();
-            await Phone.WaitUntil(() => select.CategoryList?.Any(c => c.TotalMatchCount > 0) == true);
+            var themes = await TestDevice.ViewModelAsync<RGCategorySelectPageViewModel>();
+            await Phone.WaitUntil(() => themes.CategoryList?.Any(c => c.TotalMatchCount > 0) == true);
+            return themes;
+        }
+
+        private static async Task<RandomGamePageViewModel> PlayAsync(params System.Func<RGCategorySelectPageViewModel, Prism.Commands.DelegateCommand>[] themes)
+        {
+            var select = await OpenThemesAsync();
             foreach (var theme in themes)
                 await Phone.RunAsync(() => theme(select).Execute());
             // A category dealt more cards than it has matches would never finish drawing them.
