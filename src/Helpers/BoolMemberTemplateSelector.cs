@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using Xamarin.Forms;
 
 namespace ZenroTix.Helpers

@@ -12,7 +12,7 @@ namespace ZenroTix.Helpers
             {
                // Looks up again while nothing is cached or the cached value equals default(Color),
                // so a resource added after a failed read is still found.
-               if (!_accentColor.HasValue || (!_accentColor.HasValue || _accentColor.Value == default))
+               if (!_accentColor.HasValue || _accentColor.Value == default)
                 {
                     if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue("AccentColor", out var color) && color != null)
                     {

@@ -21,11 +21,6 @@ namespace ZenroTix
             return Regex.Replace(text, @"\bX\b", name ?? string.Empty);
         }
 
-        public static string ReplaceXWithPartnerName(string text, string name)
-        {
-            return ReplacePlaceholderWithPartnerName(text, name);
-        }
-
         /// <summary>
         /// Tidies a command once a name is put in: no doubled spaces, no space before punctuation.
         /// </summary>

@@ -32,15 +32,15 @@ namespace ZenroTix.Services
 
         public async Task SaveAnswerAsync(Answer answer)
         {
-            var serverBatch = _firestore.GetCollection(Answer.CollectionPath)
+            var answerDocument = _firestore.GetCollection(Answer.CollectionPath)
                                         .CreateDocument();
 
             // The document id is copied onto the answer before either write starts, so the server
             // copy and the local row carry the same DocumentId. Later updates by document id
             // depend on that match.
-            answer.DocumentId = serverBatch.Id;
+            answer.DocumentId = answerDocument.Id;
 
-            var serverUpdate = serverBatch.SetDataAsync(answer);
+            var serverUpdate = answerDocument.SetDataAsync(answer);
             var localUpdate = _localQuestionDatabase.SaveAsync(answer);
 
             // Both writes run at the same time and neither waits for the other. If one fails, the
@@ -242,8 +242,8 @@ namespace ZenroTix.Services
                 {
                     matches.Add(new Match
                     {
-                        CurrentUserQuestionText = StringHelpers.ReplaceXWithPartnerName(localAnswer.QuestionText, selectedPartner.Nickname).Replace("[link]", string.Empty),
-                        PartnerQuestionText = StringHelpers.ReplaceXWithPartnerName(matchedAnswer.QuestionText, partnerName).Replace("[link]", string.Empty),
+                        CurrentUserQuestionText = StringHelpers.ReplacePlaceholderWithPartnerName(localAnswer.QuestionText, selectedPartner.Nickname).Replace("[link]", string.Empty),
+                        PartnerQuestionText = StringHelpers.ReplacePlaceholderWithPartnerName(matchedAnswer.QuestionText, partnerName).Replace("[link]", string.Empty),
                         CurrentUserIntensity = localAnswer.Intensity == 2 ? $"If {selectedPartner.Nickname} wants to" : "I'm into it!",
                         PartnerIntensity = matchedAnswer.Intensity == 2 ? $"If {partnerName} wants to" : "I'm into it!",
                         IncludeInGame = localAnswer.IncludeInGame,
