@@ -33,7 +33,7 @@ namespace ZenroTix.Services
         private readonly IFirestore _firestore;
         private readonly IFirebaseService _firebaseService;
         private readonly string[] fbRequestFields = { "email", "first_name", "picture", "gender" };
-        private readonly string[] fbPermisions = { "email" };
+        private readonly string[] fbPermissions = { "email" };
 
         public AuthenticationService(IFirebaseService firebaseService)
         {
@@ -173,7 +173,7 @@ namespace ZenroTix.Services
                     .ConfigureAwait(false);
 
                  // The list is read again after the add so the partner count can be checked.
-                 var partnersListBug = (await _firestore
+                 var partnerListAfterAdd = (await _firestore
                     .GetCollection(FirebaseUser.CollectionPath)
                     .GetDocument(userId)
                     .GetCollection(Partner.CollectionPath)
@@ -183,13 +183,13 @@ namespace ZenroTix.Services
 
                 // When more than one partner is present, the second in query order is deleted.
                 // This leaves one partner only if there were exactly two.
-                if (partnersListBug.Count > 1)
+                if (partnerListAfterAdd.Count > 1)
                 {
                   await _firestore
                         .GetCollection(FirebaseUser.CollectionPath)
                         .GetDocument(userId)
                         .GetCollection(Partner.CollectionPath)
-                        .GetDocument(partnersListBug[1].ID)
+                        .GetDocument(partnerListAfterAdd[1].ID)
                         .DeleteDocumentAsync().ConfigureAwait(false);
                 }
 
@@ -234,13 +234,13 @@ namespace ZenroTix.Services
 
         public async Task<List<UserSignUpMethod>> GetUserSignUpMethods(string email)
         {
-            var procidersForEmail = await FirebaseAuth.FetchSignInMethodsForEmailAsync(email).ConfigureAwait(false);
+            var providersForEmail = await FirebaseAuth.FetchSignInMethodsForEmailAsync(email).ConfigureAwait(false);
 
             var userSignUpMethods = new List<UserSignUpMethod>();
             // A null provider list gives an empty result, not an exception.
-            if (procidersForEmail != null)
+            if (providersForEmail != null)
             {
-                foreach (var providerData in procidersForEmail)
+                foreach (var providerData in providersForEmail)
                 {
                     // Matching is case-insensitive, and each entry maps to at most one method
                     // because of the continue.
@@ -328,11 +328,11 @@ namespace ZenroTix.Services
 
             try
             {
-                var emailCredential = CrossFirebaseAuth.Current.FacebookAuthProvider.GetCredential(accessToken);
+                var facebookCredential = CrossFirebaseAuth.Current.FacebookAuthProvider.GetCredential(accessToken);
 
                 // Linking keeps the current uid; the email is written to the profile only when
                 // Facebook returned one.
-                var authResult = await CurrentAuthUser.LinkWithCredentialAsync(emailCredential).ConfigureAwait(false);
+                var authResult = await CurrentAuthUser.LinkWithCredentialAsync(facebookCredential).ConfigureAwait(false);
 
                 if (authResult != null && !string.IsNullOrEmpty(authResult.User.Uid) && !string.IsNullOrEmpty(facebookProfile.Email))
                 {
@@ -358,9 +358,9 @@ namespace ZenroTix.Services
 
         public async Task SignInWithFacebook(string accessToken)
         {
-            var emailCredential = CrossFirebaseAuth.Current.FacebookAuthProvider.GetCredential(accessToken);
+            var facebookCredential = CrossFirebaseAuth.Current.FacebookAuthProvider.GetCredential(accessToken);
 
-            var authResult = await FirebaseAuth.SignInWithCredentialAsync(emailCredential).ConfigureAwait(false);
+            var authResult = await FirebaseAuth.SignInWithCredentialAsync(facebookCredential).ConfigureAwait(false);
 
             if (authResult != null && !string.IsNullOrEmpty(authResult.User.Uid))
             {
@@ -378,9 +378,9 @@ namespace ZenroTix.Services
 
         public async Task SignInWithFacebookOnBoarding(string accessToken, string email, string currentUserGender, string partnerNickname, string partnerGender)
         {
-            var emailCredential = CrossFirebaseAuth.Current.FacebookAuthProvider.GetCredential(accessToken);
+            var facebookCredential = CrossFirebaseAuth.Current.FacebookAuthProvider.GetCredential(accessToken);
 
-            var authResult = await FirebaseAuth.SignInWithCredentialAsync(emailCredential).ConfigureAwait(false);
+            var authResult = await FirebaseAuth.SignInWithCredentialAsync(facebookCredential).ConfigureAwait(false);
 
             if (authResult != null && !string.IsNullOrEmpty(authResult.User.Uid))
             {
@@ -390,9 +390,9 @@ namespace ZenroTix.Services
 
         public async Task SignInWithAppleFirebase(string idToken, string accessToken)
         {
-            var emailCredential = CrossFirebaseAuth.Current.OAuthProvider.GetCredential("apple.com", idToken, accessToken);
+            var appleCredential = CrossFirebaseAuth.Current.OAuthProvider.GetCredential("apple.com", idToken, accessToken);
 
-            var authResult = await FirebaseAuth.SignInWithCredentialAsync(emailCredential).ConfigureAwait(false);
+            var authResult = await FirebaseAuth.SignInWithCredentialAsync(appleCredential).ConfigureAwait(false);
 
             if (authResult != null && !string.IsNullOrEmpty(authResult.User.Uid))
             {
@@ -410,9 +410,9 @@ namespace ZenroTix.Services
 
         public async Task SignInWithAppleFirebaseOnBoarding(string idToken, string accessToken, string email, string currentUserGender, string partnerNickname, string partnerGender)
         {
-            var emailCredential = CrossFirebaseAuth.Current.OAuthProvider.GetCredential("apple.com", idToken, accessToken);
+            var appleCredential = CrossFirebaseAuth.Current.OAuthProvider.GetCredential("apple.com", idToken, accessToken);
 
-            var authResult = await FirebaseAuth.SignInWithCredentialAsync(emailCredential).ConfigureAwait(false);
+            var authResult = await FirebaseAuth.SignInWithCredentialAsync(appleCredential).ConfigureAwait(false);
 
             if (authResult != null && !string.IsNullOrEmpty(authResult.User.Uid))
             {
@@ -424,11 +424,11 @@ namespace ZenroTix.Services
         {
             try
             {
-                var emailCredential = CrossFirebaseAuth.Current.OAuthProvider.GetCredential("apple.com", idToken, accessToken);
+                var appleCredential = CrossFirebaseAuth.Current.OAuthProvider.GetCredential("apple.com", idToken, accessToken);
 
                 // The email update runs only when Apple supplied an email, which may not happen on
                 // later sign-ins.
-                var authResult = await CurrentAuthUser.LinkWithCredentialAsync(emailCredential).ConfigureAwait(false);
+                var authResult = await CurrentAuthUser.LinkWithCredentialAsync(appleCredential).ConfigureAwait(false);
 
                 if (!string.IsNullOrEmpty(email))
                 {
@@ -469,13 +469,10 @@ namespace ZenroTix.Services
                 actionCodeSettings.SetAndroidPackageName("com.DRADETRA.ZenroTix", true, "4.0");
                 await CurrentAuthUser.SendEmailVerificationAsync(actionCodeSettings).ConfigureAwait(false);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any exception is reported as false, so callers never see the cause.
-                if (e != null)
-                {
-                    return false;
-                }
+                return false;
             }
             return true;
         }
@@ -510,14 +507,10 @@ namespace ZenroTix.Services
                 await FirebaseAuth.SendPasswordResetEmailAsync(email, actionCodeSettings).ConfigureAwait(false);
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e != null)
-                {
-                    return false;
-                }
+                return false;
             }
-            return false;
         }
 
         public async Task<bool> UpdateEmailAddress(string email)
@@ -620,7 +613,7 @@ namespace ZenroTix.Services
                 // when the request throws. The Exception it sets is checked right after the
                 // await, so it has to have fired by then for an error to be raised here.
                 CrossFacebookClient.Current.OnUserData += FacebookUserDataDelegate;
-                await CrossFacebookClient.Current.RequestUserDataAsync(fbRequestFields, fbPermisions, FacebookPermissionType.Read).ConfigureAwait(false);
+                await CrossFacebookClient.Current.RequestUserDataAsync(fbRequestFields, fbPermissions, FacebookPermissionType.Read).ConfigureAwait(false);
                 if (Exception != null)
                     throw Exception;
             }
@@ -650,7 +643,7 @@ namespace ZenroTix.Services
                         Profile = facebookProfile;
                         break;
                     case FacebookActionStatus.Error:
-                        CrossFirebaseCrashlytics.Current.Log((string)e.Message);
+                        CrossFirebaseCrashlytics.Current.Log(e.Message);
                         throw new FacebookUserServiceException("", "Error", "Unfortunately an error has occured. Please try to login again!");
                     case FacebookActionStatus.Unauthorized:
                         throw new FacebookUserServiceException("", "Error", "Wrong credentials entered");

@@ -80,7 +80,7 @@ namespace ZenroTix.Services
 
             if (!querySnapshot.IsEmpty)
             {
-                confessionList = querySnapshot.ToObjects<ConfessionAnswer>().ToList() ?? new List<ConfessionAnswer>();
+                confessionList = querySnapshot.ToObjects<ConfessionAnswer>().ToList();
                 // The last document of this page becomes the StartAfter point for the next page.
                 LastAnsweredConfession = querySnapshot.Documents.Last();
             }
@@ -103,7 +103,7 @@ namespace ZenroTix.Services
 
             if (!querySnapshot.IsEmpty)
             {
-                confessionList = querySnapshot.ToObjects<ConfessionAnswer>().ToList() ?? new List<ConfessionAnswer>();
+                confessionList = querySnapshot.ToObjects<ConfessionAnswer>().ToList();
                 LastAnsweredConfession = querySnapshot.Documents.Last();
             }
 
@@ -127,12 +127,12 @@ namespace ZenroTix.Services
             confessionAnswer.Id = answerRef.Id;
             batch.SetData(answerRef, confessionAnswer);
 
-            var confessionUserMetada = _firestore.GetCollection(ConfessionUserMetadata.CollectionPath).GetDocument(confessionAnswer.UserId);
+            var confessionUserMetadata = _firestore.GetCollection(ConfessionUserMetadata.CollectionPath).GetDocument(confessionAnswer.UserId);
             // UpdateData fails on a missing document, which makes the whole commit fail.
             // GetConfessionUserMetadata creates this document when absent. ArrayUnion skips an
             // entry equal to one already stored, so re-answering the same order for the same
             // partner adds nothing.
-            batch.UpdateData(confessionUserMetada, "answered_confessions_by_partner", FieldValue.ArrayUnion(new AnsweredConfession
+            batch.UpdateData(confessionUserMetadata, "answered_confessions_by_partner", FieldValue.ArrayUnion(new AnsweredConfession
             {
                 ConfessionOrder = confessionAnswer.ConfessionOrder,
                 PartnerId = confessionAnswer.PartnerId
@@ -214,7 +214,7 @@ namespace ZenroTix.Services
                 if (currentUserMetadata.AnsweredConfessions.Count > 0 &&
                     currentUserMetadata.AnsweredConfessionsByPartner.Count == 0)
                 {
-                    //update vold metadata
+                    //update old metadata
                     var oldAnsweredConfessions = new List<AnsweredConfession>();
                     // Every old order is assigned to whichever partner is selected at the moment.
                     foreach (var answeredConfession in currentUserMetadata.AnsweredConfessions)
@@ -268,19 +268,18 @@ namespace ZenroTix.Services
             // The partner's metadata is never created here. An empty object is returned instead.
             if (selectedPartnerMetadataReference.Exists == false)
             {
-                combinedMetadata.SelectedPartnerMetadata = new ConfessionUserMetadata(); ;
+                combinedMetadata.SelectedPartnerMetadata = new ConfessionUserMetadata();
             }
             else
             {
-                // The variable is reused to hold the partner's metadata.
-                currentUserMetadata = selectedPartnerMetadataReference.ToObject<ConfessionUserMetadata>();
+                var selectedPartnerMetadata = selectedPartnerMetadataReference.ToObject<ConfessionUserMetadata>();
 
-                if (currentUserMetadata.AnsweredConfessions.Count > 0 &&
-                    currentUserMetadata.AnsweredConfessionsByPartner.Count == 0)
+                if (selectedPartnerMetadata.AnsweredConfessions.Count > 0 &&
+                    selectedPartnerMetadata.AnsweredConfessionsByPartner.Count == 0)
                 {
-                    //update vold metadata
+                    //update old metadata
                     var oldAnsweredConfessions = new List<AnsweredConfession>();
-                    foreach (var answeredConfession in currentUserMetadata.AnsweredConfessions)
+                    foreach (var answeredConfession in selectedPartnerMetadata.AnsweredConfessions)
                     {
                         // From the partner's side, the current user is identified by
                         // CurrentUserDocumentId. This is the same id GetPartnerAnswer filters on.
@@ -290,11 +289,11 @@ namespace ZenroTix.Services
                             PartnerId = selectedPartner.CurrentUserDocumentId
                         });
                     }
-                    currentUserMetadata.AnsweredConfessionsByPartner = oldAnsweredConfessions;
+                    selectedPartnerMetadata.AnsweredConfessionsByPartner = oldAnsweredConfessions;
 
                     await _firestore.GetCollection(ConfessionUserMetadata.CollectionPath)
                                     .GetDocument(selectedPartner.UserId)
-                                    .UpdateDataAsync(currentUserMetadata)
+                                    .UpdateDataAsync(selectedPartnerMetadata)
                                     .ConfigureAwait(false);
 
 
@@ -325,8 +324,8 @@ namespace ZenroTix.Services
                     await batch.CommitAsync().ConfigureAwait(false);
                 }
 
-                currentUserMetadata.AnsweredConfessionsByPartner.RemoveAll(x => x.PartnerId != selectedPartner.CurrentUserDocumentId);
-                combinedMetadata.SelectedPartnerMetadata = currentUserMetadata;
+                selectedPartnerMetadata.AnsweredConfessionsByPartner.RemoveAll(x => x.PartnerId != selectedPartner.CurrentUserDocumentId);
+                combinedMetadata.SelectedPartnerMetadata = selectedPartnerMetadata;
             }
 
             return combinedMetadata;
@@ -408,7 +407,7 @@ namespace ZenroTix.Services
                     .GetDocumentsAsync()
                     .ConfigureAwait(false);
 
-                answeredConfessionList = answeredConfessionSnapshot.ToObjects<CommunityConfessionAnswer>().ToList() ?? new List<CommunityConfessionAnswer>(); ;
+                answeredConfessionList = answeredConfessionSnapshot.ToObjects<CommunityConfessionAnswer>().ToList();
             }
             else
             {
@@ -422,7 +421,7 @@ namespace ZenroTix.Services
                     .GetDocumentsAsync()
                     .ConfigureAwait(false);
 
-                answeredConfessionList = answeredConfessionSnapshot.ToObjects<CommunityConfessionAnswer>().ToList() ?? new List<CommunityConfessionAnswer>(); ;
+                answeredConfessionList = answeredConfessionSnapshot.ToObjects<CommunityConfessionAnswer>().ToList();
             }
 
             return answeredConfessionList;
@@ -434,19 +433,19 @@ namespace ZenroTix.Services
         public async Task DeleteConfessionsByPartnerId(string userId, Partner selectedPartner)
         {
             // get the answered confession of the partner
-            var questionToAskSnapshot = await _firestore.GetCollection(ConfessionAnswer.CollectionPath)
+            var answeredConfessionSnapshot = await _firestore.GetCollection(ConfessionAnswer.CollectionPath)
                 .WhereEqualsTo("user_id", userId)
                 .WhereEqualsTo("partner_id", selectedPartner.ID)
                 .GetDocumentsAsync()
                 .ConfigureAwait(false);
 
-            var questionsToAsk = questionToAskSnapshot.ToObjects<ConfessionAnswer>().ToList();
+            var answeredConfessionList = answeredConfessionSnapshot.ToObjects<ConfessionAnswer>().ToList();
 
             var batch = _firestore.CreateBatch();
-            foreach (var answeredQuestion in questionsToAsk)
+            foreach (var answeredConfession in answeredConfessionList)
             {
                 // The reference is rebuilt from the stored Id field that SaveAnswer sets.
-                var confessionAnswerReference = _firestore.GetCollection(ConfessionAnswer.CollectionPath).GetDocument(answeredQuestion.Id);
+                var confessionAnswerReference = _firestore.GetCollection(ConfessionAnswer.CollectionPath).GetDocument(answeredConfession.Id);
                 batch.DeleteDocument(confessionAnswerReference);
             }
 

@@ -140,15 +140,15 @@ namespace ZenroTix.Services
                 return (await GetLocalWinksList(partnerUserId).ConfigureAwait(false)).OrderBy(x => x.DateSent).ToList();
             }
 
-            //Recieved Winks
-            var receivedWinksListReference = await _firestore.GetCollection(Wink.CollectionPath)
+            //Received Winks
+            var receivedWinksSnapshot = await _firestore.GetCollection(Wink.CollectionPath)
                                          .WhereEqualsTo(new FieldPath("to_user_id"), currentUserId)
                                          .WhereEqualsTo(new FieldPath("from_user_id"), partnerUserId)
                                          .GetDocumentsAsync()
                                          .ConfigureAwait(false);
 
             //Sent Winks
-            var sentWinksList = await _firestore.GetCollection(Wink.CollectionPath)
+            var sentWinksSnapshot = await _firestore.GetCollection(Wink.CollectionPath)
                                          .WhereEqualsTo(new FieldPath("to_user_id"), partnerUserId)
                                          .WhereEqualsTo(new FieldPath("from_user_id"), currentUserId)
                                          .GetDocumentsAsync()
@@ -156,10 +156,10 @@ namespace ZenroTix.Services
 
             // Only reached when the cache is empty: both directions are fetched in full and
             // cached.
-            List<Wink> recievedWinkModelList = receivedWinksListReference.ToObjects<Wink>().ToList();
-            List<Wink> sentWinkModelList = sentWinksList.ToObjects<Wink>().ToList();
+            List<Wink> receivedWinkModelList = receivedWinksSnapshot.ToObjects<Wink>().ToList();
+            List<Wink> sentWinkModelList = sentWinksSnapshot.ToObjects<Wink>().ToList();
 
-            List<Wink> winksList = recievedWinkModelList.Concat(sentWinkModelList).ToList();
+            List<Wink> winksList = receivedWinkModelList.Concat(sentWinkModelList).ToList();
 
             foreach (var wink in winksList)
             {
@@ -266,28 +266,28 @@ namespace ZenroTix.Services
         /// </summary>
         public async Task DeleteAllWinks(string currentUserId, string selectedPartnerUserId)
         {
-            //Recieved Winks
-            var receivedWinksListReference = await _firestore.GetCollection(Wink.CollectionPath)
+            //Received Winks
+            var receivedWinksSnapshot = await _firestore.GetCollection(Wink.CollectionPath)
                                          .WhereEqualsTo(new FieldPath("to_user_id"), currentUserId)
                                          .WhereEqualsTo(new FieldPath("from_user_id"), selectedPartnerUserId)
                                          .GetDocumentsAsync()
                                          .ConfigureAwait(false);
 
             //Sent Winks
-            var sentWinksList = await _firestore.GetCollection(Wink.CollectionPath)
+            var sentWinksSnapshot = await _firestore.GetCollection(Wink.CollectionPath)
                                          .WhereEqualsTo(new FieldPath("to_user_id"), selectedPartnerUserId)
                                          .WhereEqualsTo(new FieldPath("from_user_id"), currentUserId)
                                          .GetDocumentsAsync()
                                          .ConfigureAwait(false);
 
 
-            List<Wink> recievedWinkModelList = receivedWinksListReference.ToObjects<Wink>().ToList();
-            List<Wink> sentWinkModelList = sentWinksList.ToObjects<Wink>().ToList();
+            List<Wink> receivedWinkModelList = receivedWinksSnapshot.ToObjects<Wink>().ToList();
+            List<Wink> sentWinkModelList = sentWinksSnapshot.ToObjects<Wink>().ToList();
             // One batch holds every delete, so the number of messages is bound by the server's
             // batch size limit.
             var batch = _firestore.CreateBatch();
 
-            foreach (var receivedWink in recievedWinkModelList)
+            foreach (var receivedWink in receivedWinkModelList)
             {
                 var docRef = _firestore.GetCollection(Wink.CollectionPath).GetDocument(receivedWink.ID);
                 batch.DeleteDocument(docRef);
@@ -309,13 +309,13 @@ namespace ZenroTix.Services
         {
             // The partner ID is matched in either column, so the cache must hold only
             // conversations with this user.
-            var query = $"SELECT * FROM Wink WHERE ToUserId = ? OR FromUserId = ?";
+            var query = "SELECT * FROM Wink WHERE ToUserId = ? OR FromUserId = ?";
             return await _localWinksDatabase.QueryAsync(query, partnerId, partnerId).ConfigureAwait(false);
         }
 
         public async Task<List<Wink>> GetOldLocalWinksList(string partnerId, DateTime dateToCheck)
         {
-            var query = $"SELECT * FROM Wink WHERE (ToUserId = ? OR FromUserId = ?) AND DateSent < ?";
+            var query = "SELECT * FROM Wink WHERE (ToUserId = ? OR FromUserId = ?) AND DateSent < ?";
             return await _localWinksDatabase.QueryAsync(query, partnerId, partnerId, dateToCheck).ConfigureAwait(false);
         }
 
@@ -324,19 +324,19 @@ namespace ZenroTix.Services
         /// </summary>
         public async Task<List<Wink>> DeleteOldLocalWinks(string partnerId, DateTime dateToCheck)
         {
-            var query = $"DELETE FROM Wink WHERE (ToUserId = ? OR FromUserId = ?) AND DateSent < ?";
+            var query = "DELETE FROM Wink WHERE (ToUserId = ? OR FromUserId = ?) AND DateSent < ?";
             return await _localWinksDatabase.QueryAsync(query, partnerId, partnerId, dateToCheck).ConfigureAwait(false);
         }
 
         public async Task<List<Wink>> DeleteAllLocalWinks(string partnerId)
         {
-            var query = $"DELETE FROM Wink WHERE ToUserId = ? OR FromUserId = ?";
+            var query = "DELETE FROM Wink WHERE ToUserId = ? OR FromUserId = ?";
             return await _localWinksDatabase.QueryAsync(query, partnerId, partnerId).ConfigureAwait(false);
         }
 
         public async Task<int> GetSentWinksCount(string currentUserId)
         {
-            var query = $"SELECT COUNT(*) FROM Wink WHERE FromUserId = ?";
+            var query = "SELECT COUNT(*) FROM Wink WHERE FromUserId = ?";
             // Counts from the local cache only, so it leaves out messages that were sent on
             // another device and have not been cached.
             return await _localWinksDatabase.ExecuteCountAsync(query, currentUserId).ConfigureAwait(false);
