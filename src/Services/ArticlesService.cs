@@ -182,7 +182,7 @@ namespace ZenroTix.Services
             // Newest favourites first; GetFavoriteArticleList relies on DateFavorited being
             // present on these rows.
             var query = $"SELECT * FROM {nameof(Article)} ORDER BY {nameof(Article.DateFavorited)} DESC";
-            var favoriteArticleList = await _localArticleDatabase.QueryAsync(query)                                    .ConfigureAwait(false);
+            var favoriteArticleList = await _localArticleDatabase.QueryAsync(query).ConfigureAwait(false);
             return favoriteArticleList;
         }
 

@@ -202,7 +202,7 @@ namespace ZenroTix.Services
                 },
                 ContentAvailable = true,
                 Priority = MessagePriority.High,
-                CollapseKey = $"new-challenge",
+                CollapseKey = "new-challenge",
                 RestrictedPackageName = "com.DRADETRA.ZenroTix"
 
             };
@@ -211,8 +211,7 @@ namespace ZenroTix.Services
             // partner before the challenge document exists. A failed commit reaches the caller; a
             // failed push is only logged, as the challenge is saved.
             Task<IFCMResponse> fcmMessageTask = client.SendMessageAsync(message);
-            Task commitTask = batch.CommitAsync();
-            await commitTask.ConfigureAwait(false);
+            await batch.CommitAsync().ConfigureAwait(false);
             try
             {
                 await fcmMessageTask.ConfigureAwait(false);
@@ -332,7 +331,7 @@ namespace ZenroTix.Services
                 .OrderBy("is_redeemed")
                 .GetDocumentsAsync().ConfigureAwait(false);
 
-            List<ChallengeReward> rewardList = new List<ChallengeReward>(); ;
+            List<ChallengeReward> rewardList = new List<ChallengeReward>();
 
             if (!querySnapshot.IsEmpty)
             {
@@ -356,7 +355,7 @@ namespace ZenroTix.Services
                 .OrderBy("is_redeemed")
                 .GetDocumentsAsync().ConfigureAwait(false);
 
-            List<ChallengeReward> rewardList = new List<ChallengeReward>(); ;
+            List<ChallengeReward> rewardList = new List<ChallengeReward>();
 
             if (!querySnapshot.IsEmpty)
             {
@@ -436,7 +435,7 @@ namespace ZenroTix.Services
                     Tag = "reward-redeemed"
                 },
                 ContentAvailable = true,
-                CollapseKey = $"reward-redeemed",
+                CollapseKey = "reward-redeemed",
                 RestrictedPackageName = "com.DRADETRA.ZenroTix"
 
             };
@@ -444,8 +443,7 @@ namespace ZenroTix.Services
             // As with new challenges, the notification is sent alongside the commit and not after
             // it, and a failed push is only logged.
             Task<IFCMResponse> fcmMessageTask = client.SendMessageAsync(message);
-            Task commitTask = batch.CommitAsync();
-            await commitTask.ConfigureAwait(false);
+            await batch.CommitAsync().ConfigureAwait(false);
             try
             {
                 await fcmMessageTask.ConfigureAwait(false);

@@ -67,15 +67,7 @@ namespace ZenroTix.Services
             .Switch()
             .Subscribe(user =>
             {
-                if (user != null)
-                {
-                    _currentFirebaseUser.Value = user;
-                }
-                else
-                {
-                    _currentFirebaseUser.Value = null;
-                }
-
+                _currentFirebaseUser.Value = user;
             }).AddTo(_disposables);
 
             // Keyed on IsLoggedIn, not UserId, so the partner query reads _userId at the moment

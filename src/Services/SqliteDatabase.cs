@@ -101,19 +101,13 @@ namespace ZenroTix.Services
         public async Task<List<WinkTextDTO>> QueryWinkTextAsync(string sql, params object[] parameters)
         {
             await EnsureTable().ConfigureAwait(false);
-            var result = await Connection.QueryAsync<WinkTextDTO>(sql, parameters).ConfigureAwait(false);
-            if (result == null)
-                return null;
-            return result;
+            return await Connection.QueryAsync<WinkTextDTO>(sql, parameters).ConfigureAwait(false);
         }
 
         public async Task<List<WinkCategoryIdListDTO>> QueryWinkCategoryList(string sql, params object[] parameters)
         {
             await EnsureTable().ConfigureAwait(false);
-            var result = await Connection.QueryAsync<WinkCategoryIdListDTO>(sql, parameters).ConfigureAwait(false);
-            if (result == null)
-                return null;
-            return result;
+            return await Connection.QueryAsync<WinkCategoryIdListDTO>(sql, parameters).ConfigureAwait(false);
         }
 
         public async Task DropTableAsync(string tableName)
