@@ -9,7 +9,7 @@ namespace ZenroTix.Models
     /// </summary>
     public class ChallengeReward : BaseModel
     {
-        public static string CollectionPath = $"challenge-rewards";
+        public static string CollectionPath = "challenge-rewards";
 
         [Id]
         public string Id { get; set; }

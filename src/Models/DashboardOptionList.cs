@@ -8,7 +8,7 @@ namespace ZenroTix.Models
         public string Name {get; set;}
         public string BrandIcon {get;set;}
         public string PageName {get; set;}
-        private bool _isDetailVisible {get;set;}
+        private bool _isDetailVisible;
         private int _detailVisibleChanges;
         public bool IsDetailVisible 
         { 
@@ -22,7 +22,7 @@ namespace ZenroTix.Models
                 // takes effect after 250 ms, on a pooled task, unless a later change came first.
                 if (value) _isDetailVisible = value;
                 var change = ++_detailVisibleChanges;
-                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); if (change != _detailVisibleChanges) return; _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));})   ;                 
+                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); if (change != _detailVisibleChanges) return; _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));});
                 
             } 
         }

@@ -78,17 +78,17 @@ namespace ZenroTix.Models
             }
         }
 
-        private bool _setSelfUploadedPictureDefault;
+        private bool _selfUploadedPictureDefault;
         [MapTo("self_uploaded_picture_default")]
         public bool SelfUploadedPictureDefault
         {
            get
             {
-                return this._setSelfUploadedPictureDefault;
+                return this._selfUploadedPictureDefault;
             }
             set
             {
-                SetProperty(ref _setSelfUploadedPictureDefault, value, () => SelfUploadedPictureDefault);
+                SetProperty(ref _selfUploadedPictureDefault, value, () => SelfUploadedPictureDefault);
             }
         }
 

@@ -8,7 +8,7 @@ namespace ZenroTix.Models
     /// </summary>
     public class PartnerChallenge : BaseModel
     {
-        public static string CollectionPath = $"partner-challenges";
+        public static string CollectionPath = "partner-challenges";
 
         [Id]
         public string Id { get; set; }

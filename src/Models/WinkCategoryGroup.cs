@@ -23,7 +23,7 @@ namespace ZenroTix.Models
                 // a pooled task, unless a later change came first.
                 if (value) _isDetailVisible = value;
                 var change = ++_detailVisibleChanges;
-                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); if (change != _detailVisibleChanges) return; _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));}) ;                 
+                Task.Run(async () =>  { await Task.Delay(value ? 0 : 250); if (change != _detailVisibleChanges) return; _isDetailVisible = value; OnPropertyChanged(nameof(IsDetailVisible));});
             }
         }
 
