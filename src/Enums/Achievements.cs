@@ -5,7 +5,7 @@ namespace ZenroTix.Enums
     /// </summary>
     public enum Achievements
     {
-        Uno = 6,
-        Toro = 7
+        Experimentor = 6,
+        WhatWontYouDo = 7
     }
 }

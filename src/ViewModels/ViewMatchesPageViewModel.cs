@@ -138,11 +138,11 @@ namespace ZenroTix.ViewModels
         {
             try
             {
-                var par = new NavigationParameters
+                var navigationParams = new NavigationParameters
                 {
                     { "PreviousFilter", CurrentFilter }
                 };
-                await _navigationService.NavigateAsync("FilterMatchesPopup", par, false, true);
+                await _navigationService.NavigateAsync("FilterMatchesPopup", navigationParams, false, true);
             }
             catch (Exception ex)
             {
@@ -239,25 +239,25 @@ namespace ZenroTix.ViewModels
                 // AddAchievement call instead of one per achievement.
                 List<int> achievementList = new List<int>();
                 // An achievement already on the user is skipped, so it is never added twice.
-                if (!_firebaseService.CurrentFirebaseUser.Value.AchievementList.Contains((int)Achievements.Uno))
+                if (!_firebaseService.CurrentFirebaseUser.Value.AchievementList.Contains((int)Achievements.Experimentor))
                 {
                     // The count is read after SetDoneItValue has been awaited, so it already
                     // includes the item just marked; for example the tenth item marked done yields
-                    // a count of 10 and earns Uno.
+                    // a count of 10 and earns Experimentor.
                     int doneItCount = await _questionnaireService.GetLocalDoneItCount();
                     if (doneItCount >= 10)
                     {
-                        achievementList.Add((int)Achievements.Uno);
+                        achievementList.Add((int)Achievements.Experimentor);
                     }
                 }
-                if (!_firebaseService.CurrentFirebaseUser.Value.AchievementList.Contains((int)Achievements.Toro))
+                if (!_firebaseService.CurrentFirebaseUser.Value.AchievementList.Contains((int)Achievements.WhatWontYouDo))
                 {
-                    // Read again on its own, so Toro is checked even when Uno was already held; at
+                    // Read again on its own, so WhatWontYouDo is checked even when Experimentor was already held; at
                     // a count of 200 both thresholds can be met in one call.
                     int doneItCount = await _questionnaireService.GetLocalDoneItCount();
                     if (doneItCount >= 200)
                     {
-                        achievementList.Add((int)Achievements.Toro);
+                        achievementList.Add((int)Achievements.WhatWontYouDo);
                     }
                 }
 
