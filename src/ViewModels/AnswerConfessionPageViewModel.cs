@@ -39,7 +39,7 @@ namespace ZenroTix.ViewModels
         /// </summary>
         public DelegateCommand SubmitAnswerCommand => new DelegateCommand(ExecuteSubmitAnswerCommand).ObservesCanExecute(() => CanNavigate);
 
-        public DelegateCommand SegmentControlSelectionCommand => new DelegateCommand(ExecuteSelectedCategoryChangedCommand);
+        public DelegateCommand SegmentControlSelectionCommand => new DelegateCommand(ExecuteSegmentControlSelectionCommand);
 
         #endregion Commands
 
@@ -164,7 +164,7 @@ namespace ZenroTix.ViewModels
         /// Runs on every segment change, but only the community tab (index 1) loads anything. Data
         /// is fetched once, while the collection is still empty.
         /// </summary>
-        async void ExecuteSelectedCategoryChangedCommand()
+        async void ExecuteSegmentControlSelectionCommand()
         {
             CanNavigate = false;
             try
@@ -205,18 +205,18 @@ namespace ZenroTix.ViewModels
                                     if (answeredConfession != null)
                                     {
 
-                                        var s = await _confessionService.GetCommunityConfessionAnswers(Confession.Order, answeredConfession?.DateAnswered);
+                                        var moreAnswers = await _confessionService.GetCommunityConfessionAnswers(Confession.Order, answeredConfession.DateAnswered);
 
                                         // An empty page stops all further loading for this view
                                         // model's lifetime.
-                                        if (s.Count == 0)
+                                        if (moreAnswers.Count == 0)
                                         {
                                             HasMoreCommunityAnswers = false;
 
                                             return new List<CommunityConfessionAnswer>();
                                         }
 
-                                        return s;
+                                        return moreAnswers;
                                     }
 
                                     return new List<CommunityConfessionAnswer>();

@@ -211,27 +211,27 @@ namespace ZenroTix.ViewModels
                 //Get the article that's being unfavorited
 
                 //CASE 1: The user is still on the Articles page and they're unfavoriting an article from the articlelist
-                var articleToFavorite = ArticleList.FirstOrDefault(x => x.ID == articleId);
+                var articleToUnfavorite = ArticleList.FirstOrDefault(x => x.ID == articleId);
 
                 //CASE 2: The user has navigated to the Favorites page and is unfavoriting an article from the favoritelist
-                if (articleToFavorite == null)
+                if (articleToUnfavorite == null)
                 {
                     // An article that is only in the favourites list, for example one not yet
                     // loaded into the paged list, is found here instead.
-                    articleToFavorite = FavoriteArticleList.FirstOrDefault(x => x.ID == articleId);
+                    articleToUnfavorite = FavoriteArticleList.FirstOrDefault(x => x.ID == articleId);
                 }
 
                 //Show the favorited article loading indicator
-                articleToFavorite.IsBusy = true;
+                articleToUnfavorite.IsBusy = true;
 
                 //Remove the favorited article from firebase
                 await _articlesService.RemoveFavoriteArticle(_firebaseService.UserId.Value, articleId);
 
                 //Hide the favorited article loading indicator
-                articleToFavorite.IsBusy = false;
+                articleToUnfavorite.IsBusy = false;
 
                 //Set favorited to false
-                articleToFavorite.IsFavorite = false;
+                articleToUnfavorite.IsFavorite = false;
 
                 //Remove the article from the favorited list
                 var articleToRemove = FavoriteArticleList.Where(x => x.ID == articleId).FirstOrDefault();
@@ -275,12 +275,12 @@ namespace ZenroTix.ViewModels
 
                     // Favourites are matched by ID and share the same ImageSource as the matching
                     // article, so one image serves both lists.
-                    int articleImageSourceIndex = favoriteArticleList.FindIndex(x => x.ID == item.ID);
-                    if (articleImageSourceIndex > -1)
+                    int favoriteIndex = favoriteArticleList.FindIndex(x => x.ID == item.ID);
+                    if (favoriteIndex > -1)
                     {
                         item.IsFavorite = true;
 
-                        favoriteArticleList[articleImageSourceIndex].ImageSource =
+                        favoriteArticleList[favoriteIndex].ImageSource =
                             item.ImageSource;
                     }
                 }

@@ -30,12 +30,12 @@ namespace ZenroTix.ViewModels
         #region Properties
         protected INavigationService _navigationService;
         private bool _canNavigate = true;
-        private bool _propIsBusy;
+        private bool _isBusy;
         private bool _isNotConnected = true;
         public bool IsBusy
         {
-            get { return _propIsBusy; }
-            set { SetProperty(ref _propIsBusy, value, () => IsBusy); }
+            get { return _isBusy; }
+            set { SetProperty(ref _isBusy, value, () => IsBusy); }
         }
 
         public bool CanNavigate
@@ -90,18 +90,18 @@ namespace ZenroTix.ViewModels
         public virtual void OnDisappearing()
         { }
 
-        protected bool SetProperty<T>(ref T backingField, T Value, Expression<Func<T>> propertyExpression, bool skipHasChanged = false)
+        protected bool SetProperty<T>(ref T backingField, T value, Expression<Func<T>> propertyExpression, bool skipHasChanged = false)
         {
             // The return value reports whether the stored value differed from the new one.
-            bool changed = !EqualityComparer<T>.Default.Equals(backingField, Value);
+            bool changed = !EqualityComparer<T>.Default.Equals(backingField, value);
             if (!skipHasChanged && changed)
             {
-                backingField = Value;
+                backingField = value;
                 RaisePropertyChanged(ExtractPropertyName(propertyExpression));
             }
             else
             {
-                backingField = Value;
+                backingField = value;
                 RaisePropertyChanged(ExtractPropertyName(propertyExpression));
             }
             return changed;

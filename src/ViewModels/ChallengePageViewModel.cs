@@ -97,9 +97,9 @@ namespace ZenroTix.ViewModels
                 foreach (var challenge in challenges)
                 {
                     //check if challenge in list already
-                    var tmp = SentChallengeList
+                    var existingChallenge = SentChallengeList
                         .FirstOrDefault(x => x.Id == challenge.Id);
-                    if (tmp == null)
+                    if (existingChallenge == null)
                     {
                         SentChallengeList.Add(challenge);
                         totalAdded++;
@@ -141,9 +141,9 @@ namespace ZenroTix.ViewModels
                 foreach (var challenge in challenges)
                 {
                     //check if challenge in list already
-                    var tmp = ReceivedChallengeList
+                    var existingChallenge = ReceivedChallengeList
                         .FirstOrDefault(x => x.Id == challenge.Id);
-                    if (tmp == null)
+                    if (existingChallenge == null)
                     {
                         ReceivedChallengeList.Add(challenge);
                         totalAdded++;
@@ -369,9 +369,9 @@ namespace ZenroTix.ViewModels
             receivedModifiedOrRemovedQuery
                 .ObserveRemoved()
                 .Select(d => d.Document.ToObject<PartnerChallenge>())
-                .Subscribe(reward =>
+                .Subscribe(challenge =>
                 {
-                    var index = ListHelpers.FindIndexById(ReceivedChallengeList, reward.Id);
+                    var index = ListHelpers.FindIndexById(ReceivedChallengeList, challenge.Id);
                     if (index > -1)
                     {
                         ReceivedChallengeList.RemoveAt(index);
@@ -540,7 +540,7 @@ namespace ZenroTix.ViewModels
             CanNavigate = true;
         }
 
-        private async void ExecuteSelectedCategoryChangedCommand()
+        private async void ExecuteSegmentControlSelectionCommand()
         {
             CanNavigate = false;
             //load rewards on select of sent rewards
@@ -634,16 +634,16 @@ namespace ZenroTix.ViewModels
                 .Subscribe(docs =>
                 {
                     // ReSharper disable once PossibleInvalidOperationException
-                    var challenge = docs.Document.ToObject<ChallengeReward>();
+                    var reward = docs.Document.ToObject<ChallengeReward>();
                     // HasEnoughPoints is set from the partner's current point total at the moment
                     // the reward arrives; it stays false when the cost is higher. The
                     // modified-listener below makes the same check on the reward it puts in.
-                    if (challenge.PointCost <= SelectedPartner.CurrentUserChallengePoints)
+                    if (reward.PointCost <= SelectedPartner.CurrentUserChallengePoints)
                     {
-                        challenge.HasEnoughPoints = true;
+                        reward.HasEnoughPoints = true;
                     }
 
-                    ReceivedRewardsList.Add(challenge);
+                    ReceivedRewardsList.Add(reward);
 
                     try
                     {
@@ -704,7 +704,7 @@ namespace ZenroTix.ViewModels
             new DelegateCommand(ExecuteCloseModalCommand).ObservesCanExecute(() => CanNavigate);
 
         public DelegateCommand SegmentControlSelectionCommand =>
-            new DelegateCommand(ExecuteSelectedCategoryChangedCommand);
+            new DelegateCommand(ExecuteSegmentControlSelectionCommand);
 
         public DelegateCommand<string> CompleteSentChallengeCommand =>
             new DelegateCommand<string>(ExecuteCompleteSentChallengeCommand).ObservesCanExecute(() => CanNavigate);

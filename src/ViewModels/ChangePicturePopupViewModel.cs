@@ -193,7 +193,7 @@ namespace ZenroTix.ViewModels
 
                     // The object name is the partner ID plus "-self", so a new upload replaces the
                     // earlier one for the same partner.
-                    var reference = CrossFirebaseStorage.Current.Instance.RootReference.GetChild($"{SelectedPartner.ID + "-self"}");
+                    var reference = CrossFirebaseStorage.Current.Instance.RootReference.GetChild(SelectedPartner.ID + "-self");
 
                     await reference.PutStreamAsync(fileStream, metadata);
 

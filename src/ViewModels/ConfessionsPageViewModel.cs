@@ -63,7 +63,7 @@ namespace ZenroTix.ViewModels
         int _currentConfessionPosition;
         Confession _currentConfession;
         string _emptyConfessionsListText;
-        bool _propIsLoading;
+        bool _isLoading;
         private Partner _selectedPartner;
 
         public ObservableRangeCollection<Confession> ConfessionList
@@ -113,8 +113,8 @@ namespace ZenroTix.ViewModels
 
         public bool IsLoading
         {
-            get { return _propIsLoading; }
-            set { SetProperty(ref _propIsLoading, value); }
+            get { return _isLoading; }
+            set { SetProperty(ref _isLoading, value); }
         }
 
         [AutoInitialize(false)]
@@ -292,9 +292,9 @@ namespace ZenroTix.ViewModels
 
                     try
                     {
-                        var answeredQuestion = await _confessionService.GetAnsweredConfessionList(_firebaseService.UserId.Value, SelectedPartner);
+                        var answeredConfessions = await _confessionService.GetAnsweredConfessionList(_firebaseService.UserId.Value, SelectedPartner);
 
-                        foreach (var item in answeredQuestion)
+                        foreach (var item in answeredConfessions)
                         {
                             if (PartnerAnsweredConfessionIdList.Contains(item.ConfessionOrder))
                             {
@@ -338,10 +338,10 @@ namespace ZenroTix.ViewModels
                             }
                         };
 
-                        AnsweredConfessionList.AddRange(answeredQuestion);
+                        AnsweredConfessionList.AddRange(answeredConfessions);
 
                         // A short first page also ends paging before any scroll.
-                        if (answeredQuestion.Count < 8)
+                        if (answeredConfessions.Count < 8)
                         {
                             HasMoreAnsweredConfessions = false;
                         }
@@ -380,7 +380,7 @@ namespace ZenroTix.ViewModels
             {
                 // this is from the answered confession page
 
-                if ((ConfessionAnswer)parameters["ConfessionAnswer"] != null)
+                if (parameters["ConfessionAnswer"] != null)
                 {
                     // Relies on CurrentConfessionPosition still pointing at the card that was
                     // answered.

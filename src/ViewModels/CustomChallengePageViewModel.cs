@@ -50,12 +50,12 @@ namespace ZenroTix.ViewModels
             {
                 // A non-numeric parameter throws here and is only logged, so the selection is left
                 // unchanged.
-                int l = int.Parse(limit);
+                int days = int.Parse(limit);
                 // Zero or negative values change nothing; values above 3 reach the check below
                 // without toggling anything.
-                if (l > 0)
+                if (days > 0)
                 {
-                    switch (l)
+                    switch (days)
                     {
                         case 1:
                             IsOneDaySelected = !IsOneDaySelected;
@@ -80,7 +80,7 @@ namespace ZenroTix.ViewModels
                     // e.g. tapping 2 twice gives 2 and then 0.
                     if (IsOneDaySelected || IsTwoDaySelected || IsThreeDaySelected)
                     {
-                        TimeLimit = l;
+                        TimeLimit = days;
                     }
                     else
                     {

@@ -323,13 +323,13 @@ namespace ZenroTix.ViewModels
 			CanNavigate = false;
 			// These keys must match the properties marked AutoInitialize on the create-account
 			// view model. A missing PartnerGender is passed as null.
-			var onBoardingCreateAccountPagenavigationParams = new NavigationParameters
+			var onBoardingCreateAccountPageNavigationParams = new NavigationParameters
 			{
 				{ "PartnerNickname", PartnerNickname },
 				{ "CurrentUserGender", IsCurrentUserMaleSelected ? "male" : "female" },
 				{ "PartnerGender", PartnerGender },
 			};
-			await _navigationService.NavigateAsync("NavigationPage/OnBoardingCreateAccountPage", onBoardingCreateAccountPagenavigationParams, useModalNavigation: true);
+			await _navigationService.NavigateAsync("NavigationPage/OnBoardingCreateAccountPage", onBoardingCreateAccountPageNavigationParams, useModalNavigation: true);
 			CanNavigate = true;
 		}
 

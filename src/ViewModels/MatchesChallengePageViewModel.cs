@@ -66,16 +66,16 @@ namespace ZenroTix.ViewModels
 
                     if (selectedCategory != null)
                     {
-                        List<string> testList = await _challengeService.GetMatchChallengeListByCategory(
+                        List<string> challengeTextList = await _challengeService.GetMatchChallengeListByCategory(
                             _firebaseService.UserId.Value, 
                             SelectedPartner, 
                             selectedCategory.ID);
                         
-                        List<MatchChallenge> answerGroup = new List<MatchChallenge>();
+                        List<MatchChallenge> challengeList = new List<MatchChallenge>();
 
-                        foreach (string item in testList)
+                        foreach (string item in challengeTextList)
                         {
-                            answerGroup.Add(new MatchChallenge
+                            challengeList.Add(new MatchChallenge
                             {
                                 Text = item
                             });
@@ -83,9 +83,9 @@ namespace ZenroTix.ViewModels
 
                         // An empty result keeps the group empty, so the next expand asks the
                         // service again.
-                        if (answerGroup.Count > 0)
+                        if (challengeList.Count > 0)
                         {
-                            selectedGroup.ChallengeList = answerGroup;
+                            selectedGroup.ChallengeList = challengeList;
                             // The list is replaced rather than filled in place, so the view needs
                             // this explicit refresh.
                             ForceUpdateExpander(categoryId);

@@ -11,7 +11,6 @@ using ZenroTix.Views;
 using Plugin.FirebaseAuth;
 using ZenroTix.Enums;
 using ZenroTix.Helpers;
-using System.Xml.Serialization;
 using Rg.Plugins.Popup.Services;
 
 namespace ZenroTix.ViewModels
@@ -151,11 +150,11 @@ namespace ZenroTix.ViewModels
 
 					if (success)
 					{
-						var NavigationParams = new NavigationParameters
+						var navigationParams = new NavigationParameters
 						{
 							{ "DidCreateAccount", true },
 						};
-						await _navigationService.GoBackAsync(NavigationParams);
+						await _navigationService.GoBackAsync(navigationParams);
 					}
 					else
 					{
@@ -263,11 +262,11 @@ namespace ZenroTix.ViewModels
 
 					if (success)
 					{
-						var NavigationParams = new NavigationParameters
+						var navigationParams = new NavigationParameters
 						{
 							{ "DidCreateAccount", true },
 						};
-						await _navigationService.GoBackAsync(NavigationParams);
+						await _navigationService.GoBackAsync(navigationParams);
 					}
 					else
 					{

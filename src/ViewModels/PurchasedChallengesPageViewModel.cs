@@ -62,12 +62,12 @@ namespace ZenroTix.ViewModels
         /// <summary>
         /// Only redraws the tapped pack's expander; the packs are already loaded.
         /// </summary>
-        private void ExecuteCategorySelectedCommand(string pageName)
+        private void ExecuteCategorySelectedCommand(string packName)
         {
             CanNavigate = false;
             try
             {
-                ForceUpdateExpander(pageName);
+                ForceUpdateExpander(packName);
             }
             catch(Exception e)
             {

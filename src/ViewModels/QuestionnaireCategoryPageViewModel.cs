@@ -206,9 +206,9 @@ namespace ZenroTix.ViewModels
 
             if (!_firebaseService.CurrentFirebaseUser.Value.AchievementList.Contains(3))
             {
-                int localImIntoit = await _questionnaireService.GetLocalImIntoItAnswerCountAsync();
+                int localImIntoItCount = await _questionnaireService.GetLocalImIntoItAnswerCountAsync();
 
-                if (localImIntoit >= 200)
+                if (localImIntoItCount >= 200)
                 {
                     achievementList.Add(3);
                 }

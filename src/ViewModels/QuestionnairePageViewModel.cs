@@ -189,7 +189,7 @@ namespace ZenroTix.ViewModels
                 if (SaveCount == 1)
                 {
                     // A non-numeric value leaves intensityValue at 0, so nothing is saved.
-                    var result = int.TryParse((string)intensity, out var intensityValue);
+                    int.TryParse((string)intensity, out var intensityValue);
 
                     if (intensityValue > 0)
                     {
@@ -357,23 +357,23 @@ namespace ZenroTix.ViewModels
         /// Mixed pairs give "mf" whichever partner comes first. Same-gender pairs give "mm" or
         /// "ff". Any other value gives an empty string.
         /// </summary>
-        public string GetQuestionnaireType(string gender1, string gender2)
+        public string GetQuestionnaireType(string userGender, string partnerGender)
         {
-            switch (gender1)
+            switch (userGender)
             {
                 case "male":
-                    if (gender2 == "female")
+                    if (partnerGender == "female")
                         return "mf";
-                    if (gender1 == "female" && gender2 == "male")
+                    if (userGender == "female" && partnerGender == "male")
                         return "mf";
-                    if (gender2 == "male")
+                    if (partnerGender == "male")
                         return "mm";
                     break;
                 case "female":
-                    if (gender2 == "male" ||
-                        gender1 == "female" && gender2 == "male")
+                    if (partnerGender == "male" ||
+                        userGender == "female" && partnerGender == "male")
                         return "mf";
-                    if (gender2 == "female")
+                    if (partnerGender == "female")
                         return "ff";
                     break;
             }

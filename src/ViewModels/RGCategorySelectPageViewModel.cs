@@ -87,7 +87,7 @@ namespace ZenroTix.ViewModels
         }
         public DelegateCommand<string> IncreaseCategoryCountCommand => new DelegateCommand<string>(ExecuteIncreaseCategoryCountCommand);
         public DelegateCommand<string> DecreaseCategoryCountCommand => new DelegateCommand<string>(ExecuteDecreaseCategoryCountCommand);
-        public DelegateCommand ShowCustomizeOptionsCommand => new DelegateCommand(ExecuteShowCustomizeButtonOptionsCommand);
+        public DelegateCommand ShowCustomizeOptionsCommand => new DelegateCommand(ExecuteShowCustomizeOptionsCommand);
         /// <summary>
         /// CanNavigate gates both navigation commands, so a second tap while a navigation is
         /// awaiting is ignored until it completes.
@@ -141,7 +141,7 @@ namespace ZenroTix.ViewModels
             CanNavigate = true;
         }
 
-        private void ExecuteShowCustomizeButtonOptionsCommand()
+        private void ExecuteShowCustomizeOptionsCommand()
         {
             CanNavigate = false;
             ShowCustomizeOptions = true;

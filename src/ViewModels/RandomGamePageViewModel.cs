@@ -45,7 +45,7 @@ namespace ZenroTix.ViewModels
 
         private readonly TimerPlus mainTimer = new TimerPlus();
 
-        private double EllapsedTimerTime;
+        private double ElapsedTimerTime;
         private Match CurrentAudioMatch = new Match();
         private bool HasPlayedFirstMatch;
 
@@ -167,7 +167,7 @@ namespace ZenroTix.ViewModels
 
         /// <summary>
         /// Speaks the first prompt once, then arms mainTimer for the current prompt's time. When
-        /// EllapsedTimerTime is set by a pause, it resumes for the rest of the prompt's time and
+        /// ElapsedTimerTime is set by a pause, it resumes for the rest of the prompt's time and
         /// returns without speaking.
         /// </summary>
         private async Task PlayNextCommand()
@@ -178,25 +178,23 @@ namespace ZenroTix.ViewModels
                 return;
             }
 
-            RandomGameTimer timer = new RandomGameTimer();
-
             int indexOfMatch = RandomizedMatchList.IndexOf(TempMatchList[0]);
 
-            timer = MatchTimerList.FirstOrDefault(x => x.Index == indexOfMatch);
+            RandomGameTimer timer = MatchTimerList.FirstOrDefault(x => x.Index == indexOfMatch);
 
             // if we are playing the same match after pausing
-            if(EllapsedTimerTime > 0)
+            if(ElapsedTimerTime > 0)
             {
                 // Times under 5 seconds, including an unset timer, fall back to 30000 ms.
                 if(timer != null && (timer.Minutes > 0 || timer.Seconds >= 5))
                 {
-                    // EllapsedTimerTime holds the time already waited over every pause, and it is
+                    // ElapsedTimerTime holds the time already waited over every pause, and it is
                     // subtracted from the full time here.
-                    mainTimer.Interval = timer.TimeMilliseconds - (EllapsedTimerTime > 0 ? EllapsedTimerTime : 0);
+                    mainTimer.Interval = timer.TimeMilliseconds - (ElapsedTimerTime > 0 ? ElapsedTimerTime : 0);
                 }
                 else
                 {
-                    mainTimer.Interval = 30000 - (EllapsedTimerTime > 0 ? EllapsedTimerTime : 0);
+                    mainTimer.Interval = 30000 - (ElapsedTimerTime > 0 ? ElapsedTimerTime : 0);
                 }
 
                 mainTimer.Start();
@@ -215,7 +213,7 @@ namespace ZenroTix.ViewModels
 
             // With no timer for this position, nothing is started and reading stops until played
             // again.
-            if(timer != null && EllapsedTimerTime <= 0)
+            if(timer != null && ElapsedTimerTime <= 0)
             {
                 if(timer.Minutes > 0 || timer.Seconds >= 5)
                 {
@@ -239,7 +237,7 @@ namespace ZenroTix.ViewModels
             mainTimer.Stop();
 
             // The prompt is done, so the time waited over its pauses is cleared.
-            EllapsedTimerTime = 0;
+            ElapsedTimerTime = 0;
 
             PlayedMatches.Add(CurrentAudioMatch);
 
@@ -256,7 +254,7 @@ namespace ZenroTix.ViewModels
 
             await TextToSpeech.SpeakAsync(CurrentAudioMatch.DisplayCommand, settings);
 
-            EllapsedTimerTime = 0;
+            ElapsedTimerTime = 0;
 
             // A pause while the prompt was spoken leaves its timer off; play starts it.
             if (!AudioInProgress)
@@ -279,7 +277,7 @@ namespace ZenroTix.ViewModels
             {
                 mainTimer.Stop();
 
-                EllapsedTimerTime += mainTimer.Interval - mainTimer.TimeLeft;
+                ElapsedTimerTime += mainTimer.Interval - mainTimer.TimeLeft;
 
                 AudioInProgress = false;
             }
@@ -416,9 +414,7 @@ namespace ZenroTix.ViewModels
 
             int randomIndex = GenerateRandomMatchNumber(matchToRefresh.CategoryId, matches.Count);
 
-            Match randomMatch = new Match();
-
-            randomMatch = matches[randomIndex];
+            Match randomMatch = matches[randomIndex];
             randomMatch.CategoryName = matchToRefresh.CategoryName;
 
             int randomCategoryThreshold = 0;
@@ -453,9 +449,7 @@ namespace ZenroTix.ViewModels
                 // generate random match
                 int randomIndex = GenerateRandomMatchNumber(category.ID, categoryMatchList.Count);
 
-                Match randomMatch = new Match();
-
-                randomMatch = categoryMatchList[randomIndex];
+                Match randomMatch = categoryMatchList[randomIndex];
                 randomMatch.CategoryName = category.Name;
                 randomMatch.CanRefresh = true;
 
@@ -601,7 +595,7 @@ namespace ZenroTix.ViewModels
 
                 // Result lies in [minValue, maxValue). GetRandomNumber(100, 201) gives 100..200,
                 // so "<= 150" picks 0 for 51 of the 101 values and 1 for the other 50.
-                return (int)(minValue + (int)(scaleFactor % range));
+                return minValue + (int)(scaleFactor % range);
             }
         }
 

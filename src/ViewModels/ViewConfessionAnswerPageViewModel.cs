@@ -28,7 +28,7 @@ namespace ZenroTix.ViewModels
         /// A new command object is built on every read of this property, so bindings must not rely
         /// on getting the same instance back.
         /// </summary>
-        public DelegateCommand SegmentControlSelectionCommand => new DelegateCommand(ExecuteSelectedCategoryChangedCommand);
+        public DelegateCommand SegmentControlSelectionCommand => new DelegateCommand(ExecuteSegmentControlSelectionCommand);
 
         public string ConfessionAnswerText
         {
@@ -86,7 +86,7 @@ namespace ZenroTix.ViewModels
             SelectedViewIndex = 0;
         }
 
-        private async void ExecuteSelectedCategoryChangedCommand()
+        private async void ExecuteSegmentControlSelectionCommand()
         {
             CanNavigate = false;
 
@@ -111,7 +111,7 @@ namespace ZenroTix.ViewModels
                                 var lastItem = CommunityConfessionAnswers.LastOrDefault();
                                 if (lastItem != null)
                                 {
-                                    var moreItems = await _confessionService.GetCommunityConfessionAnswers(ConfessionAnswer.ConfessionOrder, lastItem?.DateAnswered);
+                                    var moreItems = await _confessionService.GetCommunityConfessionAnswers(ConfessionAnswer.ConfessionOrder, lastItem.DateAnswered);
                                     // An empty page marks the end of the list. Later scrolls then
                                     // return empty lists without calling the service.
                                     if (moreItems.Count == 0)

@@ -214,7 +214,7 @@ namespace ZenroTix.ViewModels
                     newWink.TimestampSeconds = newWink.ServerDateSent.Seconds;
                     newWink.TimestampNanoseconds = newWink.ServerDateSent.Nanoseconds;
 
-                    var fCMClient = new FCMClient();
+                    var fcmClient = new FCMClient();
                     var message = new Message
                     {
                         To = $"/topics/{SelectedPartner.UserId}",
@@ -235,7 +235,7 @@ namespace ZenroTix.ViewModels
                     // Sending and saving run in parallel; if either fails, WhenAll throws, the
                     // page goes back and the wink is not added to SentWinkList, even if the other
                     // task succeeded.
-                    var messageTask = fCMClient.SendMessageAsync(message);
+                    var messageTask = fcmClient.SendMessageAsync(message);
                     var winkTask = _winksService.SaveWink(newWink);
                     await Task.WhenAll(messageTask, winkTask);
 
@@ -289,13 +289,13 @@ namespace ZenroTix.ViewModels
                 await Task.WhenAll(tasks.ToArray());
 
                 var categoryList = JsonHelper.Instance.Populate<List<Category>>("categories");
-                var answerCommands = await _questionnaireService.GetMatchesCategoryIdList(SelectedPartner.ID, SelectedPartner.CurrentUserDocumentId);
+                var matchCategoryIdList = await _questionnaireService.GetMatchesCategoryIdList(SelectedPartner.ID, SelectedPartner.CurrentUserDocumentId);
 
                 foreach(var category in categoryList)
                 {
                     // CategoryList keeps only categories that have matches, but a group is added
                     // for every category, so groups may exist with no category to load winks from.
-                    if (!String.IsNullOrEmpty(answerCommands.FirstOrDefault(x => x == category.ID)))
+                    if (!String.IsNullOrEmpty(matchCategoryIdList.FirstOrDefault(x => x == category.ID)))
                     {
                         // Categories are appended without clearing, so a second arrival on this
                         // page adds duplicates to both lists.

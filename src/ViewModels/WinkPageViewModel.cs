@@ -222,9 +222,9 @@ namespace ZenroTix.ViewModels
             var achievementList = new List<int>();
             if (!_firebaseService.CurrentFirebaseUser.Value.AchievementList.Contains(4))
             {
-                var wink_count = await _winksService.GetSentWinksCount(_firebaseService.UserId.Value);
+                var winkCount = await _winksService.GetSentWinksCount(_firebaseService.UserId.Value);
 
-                if (wink_count >= 10)
+                if (winkCount >= 10)
                 {
                     achievementList.Add(4);
                 }
@@ -233,9 +233,9 @@ namespace ZenroTix.ViewModels
             if (!_firebaseService.CurrentFirebaseUser.Value.AchievementList.Contains(5))
             {
                 // The count is fetched again when both are missing, so two requests can occur.
-                var wink_count = await _winksService.GetSentWinksCount(_firebaseService.UserId.Value);
+                var winkCount = await _winksService.GetSentWinksCount(_firebaseService.UserId.Value);
 
-                if (wink_count >= 100)
+                if (winkCount >= 100)
                 {
                     achievementList.Add(5);
                 }
