@@ -26,7 +26,7 @@ namespace ZenroTix.Views
             // Three row templates are built in code; the received reward row is in the XAML. Each
             // row's BindingContext is an item of the list its layout is bound to.
             BindableLayout.SetItemTemplate(ReceivedChallengesLayout, CreateReceivedChallengeTemplate());
-            var sentChallengeLoader = new o();
+            var sentChallengeLoader = new SentChallengeLoader();
             sentChallengeLoader.parentValues = new object[] { this };
             BindableLayout.SetItemTemplate(SentChallengesLayout, new DataTemplate(sentChallengeLoader.LoadDataTemplate));
             BindableLayout.SetItemTemplate(SentRewardsLayout, new DataTemplate(CreateRewardItemView));
@@ -389,7 +389,7 @@ namespace ZenroTix.Views
             return swipeView;
         }
 
-        private sealed partial class o
+        private sealed class SentChallengeLoader
         {
             /// <summary>
             /// The elements a row looks in for names and resources after its own: the page.

@@ -21,17 +21,10 @@ namespace ZenroTix.Views
         }
         public MainDashboardPage()
         {
-            try
-            {
-                InitializeComponent();
-            }
-            catch(Exception)
-            {
-                throw;
-            }
+            InitializeComponent();
 
             var cardTemplate = new DataTemplate();
-            var cardLoader = new am { root = this, parentValues = new object[] { cardTemplate, DashboardOptionsLayout, this } };
+            var cardLoader = new DashboardCardLoader { root = this, parentValues = new object[] { cardTemplate, DashboardOptionsLayout, this } };
             ((IDataTemplate)cardTemplate).LoadTemplate = new Func<object>(cardLoader.LoadDataTemplate);
             BindableLayout.SetItemTemplate(DashboardOptionsLayout, cardTemplate);
             PartnerListView.ItemTemplate = CreatePartnerSelectionTemplate();
@@ -193,7 +186,7 @@ namespace ZenroTix.Views
             return null;
         }
 
-        private sealed partial class am
+        private sealed class DashboardCardLoader
         {
             internal MainDashboardPage root;
             internal object[] parentValues;
@@ -306,7 +299,7 @@ namespace ZenroTix.Views
                 // The item template's ancestor chain is this template's own elements prepended to
                 // the inherited ones, keeping the innermost-first order FindStaticResource relies
                 // on.
-                var itemTemplate = new an
+                var itemTemplate = new HelpTextLoader
                 {
                     root = root,
                     parentValues = new object[] { dataTemplate, stackLayout, expander }.Concat(parentValues).ToArray()
@@ -346,7 +339,7 @@ namespace ZenroTix.Views
         /// <summary>
         /// One help text of a dashboard card.
         /// </summary>
-        private sealed partial class an
+        private sealed class HelpTextLoader
         {
             internal MainDashboardPage root;
             internal object[] parentValues;
