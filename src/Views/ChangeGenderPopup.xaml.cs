@@ -14,11 +14,7 @@ namespace ZenroTix.Views
         /// </summary>
         public ChangeGenderPopup()
         {
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception e) { throw; }
+            InitializeComponent();
         }
     }
 }

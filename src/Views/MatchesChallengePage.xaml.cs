@@ -32,15 +32,14 @@ namespace ZenroTix.Views
             ViewModel.ForceUpdateExpander -= ForceUpdateExpander;
         }
 
-        public void ForceUpdateExpander(string packName)
+        public void ForceUpdateExpander(string categoryId)
         {
-            // ClassId is bound to the category Id, so packName must be an Id; with no match
-            // nothing is resized.
-            var ExpanderForReload = this.MainLayout.Children.FirstOrDefault(x => x.ClassId == packName);
+            // ClassId is bound to the category Id; with no match nothing is resized.
+            var expanderForReload = this.MainLayout.Children.FirstOrDefault(x => x.ClassId == categoryId);
 
-            if (ExpanderForReload != null)
+            if (expanderForReload != null)
             {
-                ((Expander)ExpanderForReload).ForceUpdateSize();
+                ((Expander)expanderForReload).ForceUpdateSize();
             }
         }
 

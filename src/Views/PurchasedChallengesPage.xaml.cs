@@ -26,11 +26,10 @@ namespace ZenroTix.Views
             ViewModel.ForceUpdateExpander -= ForceUpdateExpander;
         }
 
-        public void ForceUpdateExpander(string categoryId)
+        public void ForceUpdateExpander(string packName)
         {
-            // ClassId is bound to PackName, so callers must pass a pack name. If no row matches,
-            // nothing happens.
-            var expander = MainLayout.Children.FirstOrDefault(x => x.ClassId == categoryId);
+            // ClassId is bound to PackName. If no row matches, nothing happens.
+            var expander = MainLayout.Children.FirstOrDefault(x => x.ClassId == packName);
             if (expander is Expander exp)
             {
                 exp.ForceUpdateSize();

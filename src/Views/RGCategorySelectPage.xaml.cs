@@ -16,7 +16,7 @@ namespace ZenroTix.Views
         public RGCategorySelectPage()
         {
             InitializeComponent();
-            BindableLayout.SetItemTemplate((BindableObject)CategoryListScrollView.Content, new DataTemplate(CreateCategoryItemView));
+            BindableLayout.SetItemTemplate(CategoryListScrollView.Content, new DataTemplate(CreateCategoryItemView));
         }
 
         /// <summary>

@@ -13,14 +13,7 @@ namespace ZenroTix.Views
         RandomGamePageViewModel ViewModel => BindingContext as RandomGamePageViewModel;
         public RandomGamePage()
         {
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            InitializeComponent();
         }
 
         private void ListView_ItemDragging(object sender, ItemDraggingEventArgs e)
@@ -29,7 +22,7 @@ namespace ZenroTix.Views
             // its Index, so the rows between the two positions keep their timers too.
             if (e.Action == DragAction.Drop)
             {
-                (ViewModel.MatchTimerList).MoveTo(e.OldIndex, e.NewIndex);
+                ViewModel.MatchTimerList.MoveTo(e.OldIndex, e.NewIndex);
 
                 for (var index = 0; index < ViewModel.MatchTimerList.Count; index++)
                 {

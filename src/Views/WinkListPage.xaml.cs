@@ -20,11 +20,10 @@ namespace ZenroTix.Views
             ViewModel.ForceUpdateExpander += ForceUpdateExpander;
         }
 
-        public void ForceUpdateExpander(string packName)
+        public void ForceUpdateExpander(string categoryId)
         {
-            // Each Expander's ClassId is bound to its category Id, so packName must be a category
-            // Id; unmatched names are ignored.
-            var child = MainLayout.Children.FirstOrDefault(x => x.ClassId == packName);
+            // Each Expander's ClassId is bound to its category Id; unmatched ids are ignored.
+            var child = MainLayout.Children.FirstOrDefault(x => x.ClassId == categoryId);
             if (child != null)
             {
                 ((Expander)child).ForceUpdateSize();
